@@ -1,0 +1,92 @@
+using APIDelivery.Models;
+using System;
+using System.Data.SqlClient;
+using System.Configuration;
+using System.Net.Http;
+using System.Web.Http;
+using System.Data;
+
+namespace APIDelivery.Controllers
+{
+    public class Delivery_05_MenuController : ApiController
+    {
+        public String connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=YOUR_PASSWORD;";
+        public SqlConnection cnn;
+        public void OpenCon()
+        {
+            cnn = new SqlConnection(connectionstringprd);
+            cnn.Open();
+        }
+        public void CloseCon()
+        {
+            cnn = new SqlConnection(connectionstringprd);
+            cnn.Close();
+        }
+        private string CadenaConnectionBD()
+        {
+            string CadenaConn = ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            return CadenaConn;
+        }
+        [HttpPost]
+        [Route("api/[Delivery_05_MenuController]/Find")]
+        public System.Web.Http.Results.JsonResult<Response> WS_Menu([FromBody] Request05 request)
+        {
+            SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
+            ResponseProcedure Validaestatus = new ResponseProcedure();
+
+            SqlCommand cmd = new SqlCommand();
+
+            JsonArray arreglo = new JsonArray();
+            Response Respuesta = new Response();
+            try
+            {
+                cnn.Open();
+                cmd.CommandText = "Delivery_05_Menu";
+                cmd.Connection = cnn;
+                cmd.CommandType = System.Data.CommandType.StoredProcedure;
+                cmd.CommandTimeout = 600;
+                cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Token", System.Data.SqlDbType.VarChar)).Value = request.token;
+                cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@IdApp", System.Data.SqlDbType.Int)).Value = request.idApp;
+                System.Data.SqlClient.SqlDataReader dr = cmd.ExecuteReader();
+                while (dr.Read())
+                {
+                    if (Convert.ToInt32(dr["orden"]) == 1)
+                    {
+                        Respuesta.ResponseCode = Convert.ToString(dr["ResponseCode"]);
+                        Respuesta.Message = Convert.ToString(dr["Message"]);
+                        Respuesta.Activo = Convert.ToInt32(dr["Activo"]);
+                    }
+                    if (Convert.ToInt32(dr["orden"]) == 2)
+                    {
+                        Menu msyp = new Menu();
+                        msyp.cve_object = Convert.ToString(dr["ResponseCode"]);
+                        msyp.obj_name = Convert.ToString(dr["Message"]);
+                        msyp.access_flag = Convert.ToInt32(dr["Activo"]);
+                        arreglo.Add(msyp);
+                    }
+                }
+                Respuesta.data = arreglo;
+                return Json(Respuesta);
+            }
+            catch (Exception w)
+            {
+                if (w is System.Data.SqlClient.SqlException || w is System.NullReferenceException)
+                {
+                    Respuesta.ResponseCode = w.HResult.ToString();
+                    Respuesta.Message = w.Message.ToString();
+                    Respuesta.Activo = 0;
+                }
+                return Json(Respuesta);
+            }
+            finally
+            {
+                cnn.Close();
+            }
+        }
+        public class Request05
+        {
+            public int idApp { get;set; }
+            public string token { get; set; }
+        }
+    }
+}

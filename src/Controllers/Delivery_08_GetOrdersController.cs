@@ -1,0 +1,110 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Net.Http;
+using System.Web;
+using System.Web.Http;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
+
+
+namespace APIDelivery.Controllers
+{
+    public class Delivery_08_GetOrdersController : ApiController
+    {
+
+        #region <Conexion a BD>
+
+        public System.Data.SqlClient.SqlConnection cnn;
+
+        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=<password>;";
+        public void OpenCon()
+        {
+            cnn = new SqlConnection(connectionstringprd);
+            cnn.Open();
+        }
+
+
+        /// cerrar conexion 
+        public void CloseCon()
+        {
+            cnn = new SqlConnection(connectionstringprd);
+            cnn.Close();
+        }
+
+        /// obtencion de cadena de conexion 
+        private string CadenaConnectionBD()
+        {
+            var connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            return connectionString;
+        }
+        #endregion
+
+        [System.Web.Http.HttpPost]
+        [System.Web.Http.Route("api/[Delivery_00_GetOrderController]/Find")]
+        public System.Web.Http.Results.JsonResult<APIDelivery.Models.ResponseMenu> WS_MenuItems([FromBody] RequestPGO request)
+        {
+            var connection = new SqlConnection(CadenaConnectionBD());
+            SqlCommand Command = new SqlCommand();
+            APIDelivery.Models.ResponseMenu MenuItems = new APIDelivery.Models.ResponseMenu();
+
+            JArray jsonArrayx = new JArray();
+            string result = "";
+            string result2 = "";
+            string result3 = "";
+            string result4 = "";
+            string result5 = "";
+
+            try
+            {
+                connection.Open();
+                Command.CommandText = "Delivery_08_GetOrders";
+                Command.Connection = connection;
+                Command.CommandType = CommandType.StoredProcedure;
+                Command.CommandTimeout = 600;
+                Command.Parameters.Add(new SqlParameter("@Token", System.Data.SqlDbType.VarChar)).Value = request.token;
+                using (SqlDataReader reader = Command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        MenuItems.ResponseCode = Convert.ToString(reader["ResponseCode"]);
+                        MenuItems.Message = Convert.ToString(reader["Message"]);
+                        MenuItems.Activo = Convert.ToInt32(reader["Activo"]);
+                        result = Convert.ToString(reader["Orden"]);
+
+                        result2 = result.Replace("\"paquetes\":0", "\"paquetes\":[]");
+                        result3 = result2.Replace("\"complementos\":0", "\"complementos\":[]");
+                        result4 = result3.Replace("\"productos_u\":0", "\"productos_u\":[]");
+                        result5 = result4.Replace("\"repartidorAsignado\":0", "\"repartidorAsignado\":null");
+                        dynamic obj = JsonConvert.DeserializeObject(result5);
+                        jsonArrayx = obj;
+                        MenuItems.data = jsonArrayx;
+                    }
+                    connection.Close();
+                }
+                return Json(MenuItems);
+            }
+            catch (Exception s)
+            {
+                MenuItems.ResponseCode = s.HResult.ToString();
+                MenuItems.Message = s.Message.ToString();
+                MenuItems.Activo = 0;
+                return Json(MenuItems);
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+        #region Request Input
+        /// <summary>
+        /// Request Input
+        /// </summary>
+        public class RequestPGO
+        {
+            public string token { get; set; }
+        }
+        #endregion
+    }
+}

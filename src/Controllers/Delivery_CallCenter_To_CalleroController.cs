@@ -1,0 +1,74 @@
+using System;
+using System.Data.SqlClient;
+using System.Data;
+using System.Net.Http;
+using System.Web.Http;
+using Newtonsoft.Json.Linq;
+
+namespace APIDelivery.Controllers
+{
+    public class Delivery_CallCenter_To_CalleroController : ApiController
+    {
+        private string CadenaConnectionBD()
+        {
+            var connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            return connectionString;
+        }
+
+
+        [System.Web.Http.HttpPost]
+        [System.Web.Http.Route("api/[Delivery_CallCenter_To_CalleroController]/Find")]
+        public System.Web.Http.Results.JsonResult<APIDelivery.Models.Response> WS_Set_OTP([FromBody] RequestSPTP1 request)
+        {
+            var connection = new SqlConnection(CadenaConnectionBD());
+            JArray jsonArray = new JArray();
+            SqlCommand Command = new SqlCommand();
+            APIDelivery.Models.Response NewRegistro = new APIDelivery.Models.Response();
+            try
+            {
+                connection.Open();
+                Command.CommandText = "Delivery_CallCenter_To_Callero";
+                Command.Connection = connection;
+                Command.CommandType = CommandType.StoredProcedure;
+                Command.CommandTimeout = 600;
+                Command.Parameters.Add(new SqlParameter("@id_pedido_cc", System.Data.SqlDbType.Int)).Value = request.id_orden;
+                Command.Parameters.Add(new SqlParameter("@lat_cc", System.Data.SqlDbType.NVarChar)).Value = request.lat;
+                Command.Parameters.Add(new SqlParameter("@lon_cc", System.Data.SqlDbType.NVarChar)).Value = request.lon;
+                SqlDataReader reader = Command.ExecuteReader();
+                if (reader.Read())
+                {
+                    NewRegistro.ResponseCode = "En proceso ";
+                    NewRegistro.Message = "Su orden fue enviada";
+                    NewRegistro.Activo = 1;
+                }
+                return Json(NewRegistro);
+            }
+            catch (Exception ee)
+
+            {
+                if (ee is SqlException || ee is NullReferenceException)
+                {
+                    NewRegistro.ResponseCode = ee.HResult.ToString();
+                    NewRegistro.Message = ee.Message.ToString();
+                    NewRegistro.Activo = 0;
+                }
+                return Json(NewRegistro);
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+        #region Request Input
+        /// <summary>
+        /// Request Input
+        /// </summary>
+        public class RequestSPTP1
+        {
+            public int id_orden { get; set; }
+            public string lat { get; set; }
+            public string lon { get; set; }
+        }
+        #endregion
+    }
+}

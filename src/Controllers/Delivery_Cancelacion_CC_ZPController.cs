@@ -1,0 +1,70 @@
+using System;
+using System.Data.SqlClient;
+using System.Data;
+using System.Net.Http;
+using System.Web.Http;
+using Newtonsoft.Json.Linq;
+
+namespace APIDelivery.Controllers
+{
+    public class Delivery_Cancelacion_CC_ZPController : ApiController
+    {
+        private string CadenaConnectionBD()
+        {
+            var connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            return connectionString;
+        }
+
+
+        [System.Web.Http.HttpPost]
+        [System.Web.Http.Route("api/[Delivery_Cancelacion_CC_ZPController]/Find")]
+        public System.Web.Http.Results.JsonResult<APIDelivery.Models.Response> WS_Set_OTP([FromBody] RequestCCZP request)
+        {
+            var connection = new SqlConnection(CadenaConnectionBD());
+            JArray jsonArray = new JArray();
+            SqlCommand Command = new SqlCommand();
+            APIDelivery.Models.Response NewRegistro = new APIDelivery.Models.Response();
+            try
+            {
+                connection.Open();
+                Command.CommandText = "Delivery_Cancelacion_CC_Callero";
+                Command.Connection = connection;
+                Command.CommandType = CommandType.StoredProcedure;
+                Command.CommandTimeout = 600;
+                Command.Parameters.Add(new SqlParameter("@id_pedido", System.Data.SqlDbType.Int)).Value = request.id_pedido;
+                SqlDataReader reader = Command.ExecuteReader();
+                if (reader.Read())
+                {
+                    NewRegistro.ResponseCode = "OK";
+                    NewRegistro.Message = "Orden Cancelada";
+                    NewRegistro.Activo = 1;
+                }
+                return Json(NewRegistro);
+            }
+            catch (Exception ee)
+
+            {
+                if (ee is SqlException || ee is NullReferenceException)
+                {
+                    NewRegistro.ResponseCode = ee.HResult.ToString();
+                    NewRegistro.Message = ee.Message.ToString();
+                    NewRegistro.Activo = 0;
+                }
+                return Json(NewRegistro);
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+        #region Request Input
+        /// <summary>
+        /// Request Input
+        /// </summary>
+        public class RequestCCZP
+        {
+            public int id_pedido { get; set; }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,102 @@
+using System;
+using System.Data.SqlClient;
+using System.Web;
+using System.Web.Http;
+using System.Web.Script.Serialization;
+using APIDelivery.Models;
+using Newtonsoft.Json;
+using System.Web.UI.WebControls;
+using Newtonsoft.Json.Linq;
+using System.Web.Http.Results;
+using System.IO;
+
+namespace APIDelivery.Controllers
+{
+    public class Delivery_GIFController : ApiController
+    {
+
+        public class RequestIC
+        {
+            public int num_gif { get; set; }
+        }
+
+        [HttpPost, Route("api/[Delivery_GIFController]/Find")]
+        public JsonResult<ResponseMenu> WS_MenuItems([FromBody] RequestIC request)
+        {
+
+
+            ResponseMenu response = new ResponseMenu();
+            //Array para enviar los valores obtenidos a la aplicación
+            JArray jsonin = new JArray();
+
+            //Path de las imagenes
+            string path = "";
+
+            try
+            {
+
+                response.ResponseCode = Convert.ToString("OK");
+                response.Message = Convert.ToString("Img-CargandoDatos");
+                response.Activo = Convert.ToInt32("1");
+
+
+
+                if (request.num_gif == 1)
+                {
+                    path = @"h:\root\home\sitio-demo\www\deliveryapp\prueba3.json";
+                }
+                if (request.num_gif == 2)
+                {
+                    path = @"h:\root\home\sitio-demo\www\deliveryapp\prueba3.json";
+                }
+                if (request.num_gif == 3)
+                {
+                    path = @"h:\root\home\sitio-demo\www\deliveryapp\prueba3.json";
+                }
+                if (request.num_gif == 4)
+                {
+                    path = @"h:\root\home\sitio-demo\www\deliveryapp\prueba3.json";
+                }
+                if (request.num_gif == 5)
+                {
+                    path = @"h:\root\home\sitio-demo\www\deliveryapp\prueba3.json";
+                }
+
+
+
+
+                using (StreamReader sr = File.OpenText(path))
+                {
+                    string json_data = sr.ReadToEnd();
+                    var deserializedData = Newtonsoft.Json.JsonConvert.DeserializeObject(json_data);
+
+                    jsonin.Add(deserializedData);
+                    response.data = jsonin;
+
+                }
+
+                return Json(response);
+
+            }
+            catch (Exception e)
+            {
+                ResponseMenu r = response;
+                r.ResponseCode = Convert.ToString(e.HResult);
+                r.Message = Convert.ToString(e.Message);
+                r.Activo = Convert.ToInt32(0);
+                r.data = new Newtonsoft.Json.Linq.JArray(); ;
+
+                return Json(r);
+
+
+            }
+
+
+
+        }
+
+
+
+
+    }
+}

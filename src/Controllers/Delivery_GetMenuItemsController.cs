@@ -1,0 +1,81 @@
+using APIDelivery.Models;
+using System;
+using System.Configuration;
+using System.Data;
+using System.Data.SqlClient;
+using System.Net.Http;
+using System.Web.Http;
+
+
+namespace APIDelivery.Controllers
+{
+    public class Delivery_GetMenuItemsController : ApiController
+    {
+        private string CadenaConnectionBD()
+        {
+            string CadenaConn = ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            return CadenaConn;
+        }
+        [HttpPost]
+        [Route("api/[Delivery_GetMenuItemsController]/Find")]
+        public System.Web.Http.Results.JsonResult<Response> WS_Login([FromBody] RequestMI request)
+        {
+            SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
+            JsonArray arreglo = new JsonArray();
+            SqlCommand cmd = new SqlCommand();
+            Response Respuesta = new Response();
+            MenuItems clsCliente = new MenuItems();
+            try
+            {
+                cnn.Open();
+                cmd.CommandText = "Delivery_GetMenuItems";
+                cmd.Connection = cnn;
+                cmd.CommandType = System.Data.CommandType.StoredProcedure;
+                cmd.CommandTimeout = 600;
+                cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Id_empresa", System.Data.SqlDbType.Int)).Value = request.Id_empresa;
+                cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Cve_sucursal", System.Data.SqlDbType.VarChar)).Value = request.Cve_sucursal;
+                System.Data.SqlClient.SqlDataReader dr = cmd.ExecuteReader();
+                while (dr.Read())
+                {
+                    clsCliente = new MenuItems();
+                    clsCliente.codigo_empresa = Convert.ToString(dr["Empresa"]);
+                    clsCliente.id_empresa = Convert.ToInt32(dr["Id_Empresa"]);
+                    clsCliente.codigo_sucursal = Convert.ToString(dr["Sucursal"]);
+                    clsCliente.nombre = Convert.ToString(dr["Sucursal_Nombre"]);
+                    clsCliente.Id_sucursal = Convert.ToInt32(dr["Id_Sucursal"]);
+                    clsCliente.latitud = Convert.ToDouble(dr["sucursalLat"]);
+                    clsCliente.longitud = Convert.ToDouble(dr["sucursalLong"]);
+                    clsCliente.hora_apertura = Convert.ToString(dr["sucursalApertura"]);
+                    clsCliente.hora_cierre = Convert.ToString(dr["sucursalCierre"]);
+                    clsCliente.nombre_producto_clasificacion = Convert.ToString(dr["Clasificación"]);
+                    clsCliente.sku = Convert.ToString(dr["Clave"]);
+                    clsCliente.nombre_sku = Convert.ToString(dr["Nombre"]);
+                    clsCliente.precio_publico = Convert.ToString(dr["Precio"]);
+                    clsCliente.path_imagen = Convert.ToString(dr["Imagen"]);
+                    arreglo.Add(clsCliente);
+                    Respuesta.data = arreglo;
+                }
+                return Json(Respuesta);
+            }
+            catch (Exception w)
+            {
+                if (w is System.Data.SqlClient.SqlException || w is System.NullReferenceException)
+                {
+                    Respuesta.ResponseCode = w.HResult.ToString();
+                    Respuesta.Message = w.Message.ToString();
+                    Respuesta.Activo = 0;
+                }
+                return Json(Respuesta);
+            }
+            finally
+            {
+                cnn.Close();
+            }
+        }
+        public class RequestMI
+        {
+            public int Id_empresa { get; set; }
+            public string Cve_sucursal { get; set; }
+        }
+    }
+}

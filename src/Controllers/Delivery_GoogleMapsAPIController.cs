@@ -1,0 +1,86 @@
+using System;
+using System.Data.SqlClient;
+using System.Web;
+using System.Web.Http;
+using System.Web.Script.Serialization;
+using APIDelivery.Models;
+using Newtonsoft.Json;
+using System.Web.UI.WebControls;
+using Newtonsoft.Json.Linq;
+using System.Web.Http.Results;
+using System.Net;
+
+namespace APIDelivery.Controllers
+{
+    public class Delivery_GoogleMapsAPIController : ApiController
+    {
+
+        public class RequestGMCT
+        {
+            public string key { get; set; }
+
+            public float lat_1 { get; set; }
+            public float long_1 { get; set; }
+            public float lat_2 { get; set; }
+            public float long_2 { get; set; }
+        }
+
+        [HttpPost, Route("api/[Delivery_GoogleMapsAPIController]/Find")]
+        public JsonResult<ResponseMenu> WS_MenuItems([FromBody] RequestGMCT request)
+        {
+
+
+            ResponseMenu response = new ResponseMenu();
+
+
+            //API DE GOOGLE MAPS
+            string url_web = "https://maps.googleapis.com/maps/api/directions/json?origin=" + request.lat_1 + "," + request.long_1 + "&destination=" + request.lat_2 + "," + request.long_2 + "&key=" + request.key;
+
+            //EJEMPLO DE URL
+            string url_example = "https://maps.googleapis.com/maps/api/directions/json?origin=25.53939494956802,%20-103.44801007574254&destination=25.57388710070304,%20-103.37815072392358&key=YOUR_API_KEY";
+
+
+            try
+            {
+
+
+                response.ResponseCode = Convert.ToString("OK");
+                response.Message = Convert.ToString("APIGoogleMaps");
+                response.Activo = Convert.ToInt32("1");
+
+                using (WebClient wc = new WebClient())
+                {
+                    string json_data = wc.DownloadString(url_web);
+                    var deserializedData = Newtonsoft.Json.JsonConvert.DeserializeObject(json_data);
+
+                    Newtonsoft.Json.Linq.JArray json2 = new Newtonsoft.Json.Linq.JArray();
+                    json2.Add(deserializedData);
+
+                    response.data = json2;
+                }
+
+                return Json(response);
+
+            }
+            catch (Exception e)
+            {
+                ResponseMenu r = response;
+                r.ResponseCode = Convert.ToString(e.HResult);
+                r.Message = Convert.ToString(e.Message);
+                r.Activo = Convert.ToInt32(0);
+                r.data = new Newtonsoft.Json.Linq.JArray(); ;
+
+                return Json(r);
+
+
+            }
+
+
+
+        }
+
+
+
+
+    }
+}

@@ -1,0 +1,131 @@
+using System;
+using System.Configuration;
+using System.Data;
+using System.Data.SqlClient;
+using System.Web;
+using System.Web.Http;
+using System.Web.Http.Results;
+using System.Web.Script.Serialization;
+using APIDelivery.Models;
+using System.Net;
+using Newtonsoft.Json;
+using static System.Net.WebRequestMethods;
+
+namespace APIDelivery.Controllers
+{
+    public class Delivery_Ingredientes_ExtraController : ApiController
+    {
+        public SqlConnection cnn;
+
+        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=YOUR_PASSWORD;";
+
+        public void OpenCon()
+        {
+            cnn = new SqlConnection(connectionstringprd);
+            cnn.Open();
+        }
+
+        public void CloseCon()
+        {
+            cnn = new SqlConnection(connectionstringprd);
+            cnn.Close();
+        }
+
+        //method Cadena de Conexion
+        private string CadenaConnectionBD()
+        {
+            string cn = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            return cn;
+        }
+
+        public class Requestmenu1
+        {
+            public string SUC { get; set; }
+        }
+
+        [HttpPost, Route("api/[Delivery_Ingredientes_ExtraController]/Find")]
+        public JsonResult<ResponseMenu> WS_MenuItems([FromBody] Requestmenu1 request)
+        {
+
+            SqlConnection connection = new SqlConnection(CadenaConnectionBD());
+            //Declaramos el SqlCommand
+            SqlCommand command = new SqlCommand();
+            //declaramos  el objeto de respose
+            ResponseMenu response = new ResponseMenu();
+            //Para el manejo de Json
+            JavaScriptSerializer jsonJavaScriptSerializer = new JavaScriptSerializer();
+            //Array para enviar los valores obtenidos a la aplicación
+            JsonArray json = new JsonArray();
+
+
+            //AGREGAMOS LAS VARIABLES
+            string data = "";
+            string dataal = "";
+
+
+            try
+            {
+                //Abrimos la conexión
+                connection.Open();
+
+                //Creamos el comand 
+                command.CommandText = "Delivery_Ingredientes_Extra";
+                command.Connection = connection;            //conectamos la conexion
+                command.CommandType = CommandType.StoredProcedure;            //Ponemos la propiedad
+                command.CommandTimeout = 600;       //600 Segundos Equivalen 10 minutos.
+
+                command.Parameters.Add(new SqlParameter("@SUC", SqlDbType.VarChar)).Value = request.SUC;
+
+
+                using (SqlDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+
+                        response.ResponseCode = Convert.ToString(reader["ResponseCode"]);
+                        response.Message = Convert.ToString(reader["Message"]);
+                        response.Activo = Convert.ToInt32(reader["Activo"]);
+
+                        data = Convert.ToString(reader["complementos"]);
+
+                        dataal = data.Replace("\"producto\":0", "\"producto\":[]");
+
+                        var deserializedData = Newtonsoft.Json.JsonConvert.DeserializeObject(dataal);
+                        Newtonsoft.Json.Linq.JArray json1 = (Newtonsoft.Json.Linq.JArray)deserializedData;
+
+                        response.data = json1;
+
+                    }
+
+                    connection.Close();
+
+                    return Json(response);
+                }// Fin del USING
+
+            }
+            catch (Exception e)
+            {
+                ResponseMenu r = response;
+                r.ResponseCode = Convert.ToString(e.HResult);
+                r.Message = Convert.ToString(e.Message);
+                r.Activo = Convert.ToInt32(0);
+                r.data = new Newtonsoft.Json.Linq.JArray(); ;
+
+                return Json(r);
+
+
+            }
+            finally
+            {
+                //nos aseguramos que cerramos el reader y la conexión
+                connection.Close();
+            }
+
+
+
+
+
+
+        }
+    }
+}

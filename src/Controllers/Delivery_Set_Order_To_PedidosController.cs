@@ -1,0 +1,71 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Data;
+using System.Data.Sql;
+using System.Data.SqlClient;
+using System.Web.Http;
+
+namespace APIDelivery.Controllers
+{
+    public class Delivery_Set_Order_To_PedidosController : ApiController
+    {
+        private string CadenaConnectionBD()
+        {
+            var connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            return connectionString;
+        }
+
+
+        [System.Web.Http.HttpPost]
+        [System.Web.Http.Route("api/[Delivery_Set_Order_To_PedidosController]/Find")]
+        public System.Web.Http.Results.JsonResult<APIDelivery.Models.Response> WS_Set_OTP([FromBody] RequestSPTP request)
+        {
+            var connection = new SqlConnection(CadenaConnectionBD());
+            JArray jsonArray = new JArray();
+            SqlCommand Command = new SqlCommand();
+            APIDelivery.Models.Response NewRegistro = new APIDelivery.Models.Response();
+            try
+            {
+                connection.Open();
+                Command.CommandText = "Delivery_Set_Order_To_Pedidos";
+                Command.Connection = connection;
+                Command.CommandType = CommandType.StoredProcedure;
+                Command.CommandTimeout = 600;
+                Command.Parameters.Add(new SqlParameter("@id_orden_delivery", System.Data.SqlDbType.Int)).Value = request.id_orden;
+                SqlDataReader reader = Command.ExecuteReader();
+                if (reader.Read())
+                {
+                    NewRegistro.ResponseCode = "En proceso";
+                    NewRegistro.Message = "Su orden fue enviada";
+                    NewRegistro.Activo = 1;
+                }
+                return Json(NewRegistro);
+            }
+            catch (Exception ee)
+
+            {
+                if (ee is SqlException || ee is NullReferenceException)
+                {
+                    NewRegistro.ResponseCode = ee.HResult.ToString();
+                    NewRegistro.Message = ee.Message.ToString();
+                    NewRegistro.Activo = 0;
+                }
+                return Json(NewRegistro);
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+        #region Request Input
+        /// <summary>
+        /// Request Input
+        /// </summary>
+        public class RequestSPTP
+        {
+            public int id_orden { get; set; }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,13 @@
+using System.Web.Mvc;
+
+namespace APIDelivery.Controllers
+{
+    public class HomeController : Controller
+    {
+        public ActionResult Index()
+        {
+            ViewBag.Title = "Home Page";
+            return View();
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace APIDelivery.Models
+{
+    public class Class1
+    {
+    }
+}
