@@ -43,23 +43,23 @@ namespace APIDelivery.Controllers
 
                 if (request.num_gif == 1)
                 {
-                    path = @"h:\root\home\sitio-demo\www\deliveryapp\prueba3.json";
+                    path = System.Web.Hosting.HostingEnvironment.MapPath("~/prueba3.json");
                 }
                 if (request.num_gif == 2)
                 {
-                    path = @"h:\root\home\sitio-demo\www\deliveryapp\prueba3.json";
+                    path = System.Web.Hosting.HostingEnvironment.MapPath("~/prueba3.json");
                 }
                 if (request.num_gif == 3)
                 {
-                    path = @"h:\root\home\sitio-demo\www\deliveryapp\prueba3.json";
+                    path = System.Web.Hosting.HostingEnvironment.MapPath("~/prueba3.json");
                 }
                 if (request.num_gif == 4)
                 {
-                    path = @"h:\root\home\sitio-demo\www\deliveryapp\prueba3.json";
+                    path = System.Web.Hosting.HostingEnvironment.MapPath("~/prueba3.json");
                 }
                 if (request.num_gif == 5)
                 {
-                    path = @"h:\root\home\sitio-demo\www\deliveryapp\prueba3.json";
+                    path = System.Web.Hosting.HostingEnvironment.MapPath("~/prueba3.json");
                 }
 
 
