@@ -41,6 +41,20 @@ public record User(string Email, string Password, string Token)
         return await LogIn(email, "Contraseña1");
     }
 
+    public static async Task<User> RegisterCourier()
+    {
+        string email = UniqueEmail();
+        var reply = await Api.Find("Delivery_Registro_NuevoController", new
+        {
+            nombre = "Raúl", apellido = "Soto", correo = email, telefono = "5511112222",
+            fecha_nacimineto = "1990-05-01", contraseña = "Clave9", id_perfil = 2,
+        });
+        Assert.Equal(1, (int)reply["Activo"]);
+        return new User(email, "Clave9", (string)reply["token"]);
+    }
+
+    public async Task<int> Id() => Convert.ToInt32(await Db.Execute("SELECT id_usuario FROM usuarios WHERE token = @p0", Token));
+
     public static async Task<User> LogIn(string email, string password)
     {
         var reply = await Api.Find("Delivery_01_Login_ClientController", new { user = email, pwd = password });
@@ -62,5 +76,33 @@ public static class Db
         await using var command = new MySqlConnector.MySqlCommand(sql, connection);
         for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
         return await command.ExecuteScalarAsync();
+    }
+}
+
+/// <summary>A company with one branch at the given position, inserted as the catalogue's owner would.</summary>
+public record Branch(int CompanyId, int BranchId, string Code)
+{
+    public static async Task<Branch> Create(double latitud = 25.54, double longitud = -103.44)
+    {
+        string code = "S" + Guid.NewGuid().ToString("N")[..10];
+        int company = Convert.ToInt32(await Db.Execute(
+            "INSERT INTO empresas (codigo_empresa, nombre) VALUES (@p0, 'Tacos Don Pepe'); SELECT LAST_INSERT_ID()", "E" + code));
+        int branch = Convert.ToInt32(await Db.Execute(
+            "INSERT INTO sucursales (id_empresa, codigo_sucursal, nombre, latitud, longitud, hora_apertura, hora_cierre) " +
+            "VALUES (@p0, @p1, 'Centro', @p2, @p3, '08:00', '22:00'); SELECT LAST_INSERT_ID()", company, code, latitud, longitud));
+        return new Branch(company, branch, code);
+    }
+
+    /// <summary>Starts an order of the client at this branch; answers its id.</summary>
+    public async Task<int> Order(User client, double latitud = 25.55, double longitud = -103.41)
+    {
+        var reply = await Api.Find("Delivery_10_StartOrderController", new
+        {
+            id_order = 0, Token = client.Token, direccion_entrega = "Av. Juárez 100", latitud, longitud, sucursal = Code,
+            paquetes = new[] { new { id_paquetes = 3, cantidad = 2, status = true } },
+            productos = Array.Empty<object>(), complementos = Array.Empty<object>(),
+        });
+        Assert.Equal(1, (int)reply["Activo"]);
+        return (int)reply["id_order"];
     }
 }
