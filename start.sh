@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Builds and starts everything and leaves it running: MariaDB with the procedures of db/, the
-# SQL Server stand-in (stubs/SqlServer), and the site under fastcgi-mono-server4 behind nginx.
+# SQL Server stand-in (stubs/SqlServer), the Google Directions stand-in (stubs/GoogleMaps),
+# and the site under fastcgi-mono-server4 behind nginx.
 # FRESH=1 creates the database afresh from db/ (the tests do); otherwise it is made only when missing.
 set -e
 cd "$(dirname "$0")"
@@ -10,6 +11,7 @@ mkdir -p "$run"
 
 dotnet build src -nologo -v q
 dotnet build stubs/SqlServer -nologo -v q
+dotnet build stubs/GoogleMaps -nologo -v q
 
 # Stop what an earlier start left running.
 for pidfile in "$run"/*.pid; do
@@ -28,6 +30,9 @@ fi
 
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll >"$run/sqlserver.log" 2>&1 &
 echo $! >"$run/sqlserver.pid"
+
+dotnet stubs/GoogleMaps/bin/Debug/net10.0/GoogleMaps.dll >"$run/googlemaps.log" 2>&1 &
+echo $! >"$run/googlemaps.pid"
 
 fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:9000 >"$run/fastcgi.log" 2>&1 &
 echo $! >"$run/fastcgi.pid"

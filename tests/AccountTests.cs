@@ -1,5 +1,3 @@
-using System.Diagnostics;
-
 namespace APIDelivery.Tests;
 
 public class AccountTests
@@ -52,8 +50,7 @@ public class AccountTests
     public async Task WithTheSqlServerStandInStoppedTheCallAnswersTheSqlException()
     {
         var user = await User.RegisterClient();
-        string pidFile = Path.Combine(Root, ".run", "sqlserver.pid");
-        Process.GetProcessById(int.Parse(File.ReadAllText(pidFile))).Kill();
+        StandIn.Stop("SqlServer");
         try
         {
             var reply = await Api.Find("Delivery_01_Login_ClientController", new { user = user.Email, pwd = user.Password });
@@ -63,11 +60,7 @@ public class AccountTests
         }
         finally
         {
-            var standIn = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(Root, "stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll"))
-            {
-                RedirectStandardOutput = true,
-            });
-            File.WriteAllText(pidFile, standIn.Id.ToString());
+            StandIn.Start("SqlServer");
             // The client's connection pool refuses for a few seconds after a failed connection.
             for (int i = 0; i < 60; i++)
             {
@@ -172,6 +165,4 @@ public class AccountTests
         Assert.Equal(0, (int)reply["Activo"]);
         Assert.Null(reply["data"]);
     }
-
-    static string Root => Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
 }

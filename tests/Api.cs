@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 
@@ -104,5 +105,24 @@ public record Branch(int CompanyId, int BranchId, string Code)
         });
         Assert.Equal(1, (int)reply["Activo"]);
         return (int)reply["id_order"];
+    }
+}
+
+/// <summary>Stops and restarts a stand-in that the start command left running.</summary>
+public static class StandIn
+{
+    static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
+
+    static string PidFile(string name) => Path.Combine(Root, ".run", name.ToLowerInvariant() + ".pid");
+
+    public static void Stop(string name) => Process.GetProcessById(int.Parse(File.ReadAllText(PidFile(name)))).Kill();
+
+    public static void Start(string name)
+    {
+        var standIn = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(Root, $"stubs/{name}/bin/Debug/net10.0/{name}.dll"))
+        {
+            RedirectStandardOutput = true,
+        });
+        File.WriteAllText(PidFile(name), standIn.Id.ToString());
     }
 }
