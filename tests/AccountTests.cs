@@ -37,6 +37,19 @@ public class AccountTests
     }
 
     [Fact]
+    public async Task ADatabaseErrorAnswersTheSqlExceptionOfTheProcedure()
+    {
+        var reply = await Api.Find("Delivery_20_RegistronController", new
+        {
+            firstname = new string('A', 150), lastname = "Pérez", telefono = "5512345678", correo = User.UniqueEmail(),
+            password = "uno", confirm_pwd = "uno",
+        });
+        Assert.Equal(0, (int)reply["Activo"]);
+        Assert.Equal("-2146232060", (string)reply["ResponseCode"]);
+        Assert.Contains("Data too long", (string)reply["Message"]);
+    }
+
+    [Fact]
     public async Task WrongPasswordAnswersNoData()
     {
         var user = await User.RegisterClient();
