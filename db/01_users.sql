@@ -68,6 +68,13 @@ BEGIN
   RETURN (SELECT id_usuario FROM usuarios WHERE token = p_token);
 END//
 
+-- The courier that a token belongs to, or NULL.
+CREATE FUNCTION fn_repartidor_token(p_token VARCHAR(64)) RETURNS INT
+READS SQL DATA
+BEGIN
+  RETURN (SELECT id_usuario FROM usuarios WHERE token = p_token AND id_perfil = 2);
+END//
+
 CREATE PROCEDURE Delivery_20_Registro(IN p_usrname VARCHAR(100), IN p_lstname VARCHAR(100),
   IN p_phone VARCHAR(30), IN p_address VARCHAR(150), IN p_pwd VARCHAR(100))
 BEGIN

@@ -118,7 +118,7 @@ END//
 
 CREATE PROCEDURE Delivery_Repartidor_Asignacion_Orden(IN p_token VARCHAR(64), IN p_id_orden INT)
 BEGIN
-  DECLARE v_repartidor INT DEFAULT (SELECT id_usuario FROM usuarios WHERE token = p_token AND id_perfil = 2);
+  DECLARE v_repartidor INT DEFAULT fn_repartidor_token(p_token);
   IF v_repartidor IS NULL THEN
     SELECT 'E002' AS ResponseCode, 'Token no válido' AS Message, 0 AS Activo;
   ELSEIF NOT EXISTS (SELECT 1 FROM ordenes o JOIN estatus_orden e ON e.id_status = o.id_status
@@ -135,7 +135,7 @@ END//
 
 CREATE PROCEDURE Delivery_Repartidor_Liberar(IN p_token VARCHAR(64))
 BEGIN
-  DECLARE v_repartidor INT DEFAULT (SELECT id_usuario FROM usuarios WHERE token = p_token AND id_perfil = 2);
+  DECLARE v_repartidor INT DEFAULT fn_repartidor_token(p_token);
   IF v_repartidor IS NULL THEN
     SELECT 'E002' AS ResponseCode, 'Token no válido' AS Message, 0 AS Activo;
   ELSE

@@ -21,13 +21,6 @@ CREATE TABLE documentos (
 
 DELIMITER //
 
--- The courier that a token belongs to, or NULL.
-CREATE FUNCTION fn_repartidor_token(p_token VARCHAR(64)) RETURNS INT
-READS SQL DATA
-BEGIN
-  RETURN (SELECT id_usuario FROM usuarios WHERE token = p_token AND id_perfil = 2);
-END//
-
 CREATE PROCEDURE Delivery_26_SetDriverPosition(IN p_token VARCHAR(64), IN p_lon VARCHAR(30), IN p_lat VARCHAR(30))
 BEGIN
   DECLARE v_repartidor INT DEFAULT fn_repartidor_token(p_token);

@@ -129,7 +129,7 @@ class TdsSession(Stream stream, string mariaDbHost)
             db = new MySqlConnection(new MySqlConnectionStringBuilder
             {
                 Server = mariaDbHost, UserID = user, Password = Encoding.Unicode.GetString(password),
-                Database = database, TreatTinyAsBoolean = false, AllowUserVariables = true,
+                Database = database, TreatTinyAsBoolean = false,
             }.ConnectionString);
             await db.OpenAsync();
         }
