@@ -88,12 +88,13 @@ public class AccountTests
     public async Task GoogleLoginFindsTheUserOfAStoredGoogleId()
     {
         var user = await User.RegisterClient();
-        int googleId = Random.Shared.Next(1, int.MaxValue);
-        await Db.Execute("UPDATE usuarios SET id_google = @p0 WHERE email = @p1", googleId.ToString(), user.Email);
+        // Google account ids run to 21 digits, past any integer type.
+        string googleId = "10" + Random.Shared.NextInt64(1_000_000_000_000_000_000, long.MaxValue);
+        await Db.Execute("UPDATE usuarios SET id_google = @p0 WHERE email = @p1", googleId, user.Email);
 
         var reply = await Api.Find("Delivery_01_Login_with_Google_Controller", new { id_google = googleId });
         Assert.Equal(1, (int)reply["Activo"]);
-        Assert.Equal(googleId, (int)reply["data"][0]["id_google"]);
+        Assert.Equal(googleId, (string)reply["data"][0]["id_google"]);
         Assert.Equal(user.Email, (string)reply["data"][0]["email"]);
         Assert.Equal(user.Token, (string)reply["data"][0]["tokken"]);
 
@@ -132,6 +133,9 @@ public class AccountTests
         string token = (string)reply["token"];
         Assert.Matches("^(\\w{4}-){3}\\w{4}$", token);
         Assert.Equal(0, (int)(await Api.Find("Delivery_Registro_NuevoController", courier))["Activo"]);
+        var badDate = await Api.Find("Delivery_Registro_NuevoController", courier with { correo = User.UniqueEmail(), fecha_nacimineto = "31/12/1990" });
+        Assert.Equal(0, (int)badDate["Activo"]);
+        Assert.NotEmpty((string)badDate["Message"]);
 
         var courierMenu = await Api.Find("Delivery_05_MenuController", new { token, idApp = 2 });
         Assert.Equal(1, (int)courierMenu["Activo"]);

@@ -57,7 +57,7 @@ namespace APIDelivery.Controllers
             }
             catch (Exception w)
             {
-                if (w is System.Data.SqlClient.SqlException || w is System.NullReferenceException)
+                if (w is System.Data.SqlClient.SqlException || w is System.NullReferenceException || w is Exception)
                 {
                     Respuesta.ResponseCode = w.HResult.ToString();
                     Respuesta.Message = w.Message.ToString();

@@ -41,7 +41,7 @@ namespace APIDelivery.Controllers
                     if (Respuesta.Activo == 1)
                     {
                         Login.nombre = Convert.ToString(dr["Nombre"]);
-                        Login.id_google = Convert.ToInt32(dr["Id_Google"]);
+                        Login.id_google = Convert.ToString(dr["Id_Google"]);
                         Login.email = Convert.ToString(dr["Usuario"]);
                         Login.apellido = Convert.ToString(dr["Apellido"]);
                         Login.foto = Convert.ToString(dr["img"]);
@@ -55,7 +55,7 @@ namespace APIDelivery.Controllers
             }
             catch (Exception w)
             {
-                if (w is System.Data.SqlClient.SqlException || w is System.NullReferenceException)
+                if (w is System.Data.SqlClient.SqlException || w is System.NullReferenceException || w is Exception)
                 {
                     Respuesta.ResponseCode = w.HResult.ToString();
                     Respuesta.Message = w.Message.ToString();
@@ -70,7 +70,7 @@ namespace APIDelivery.Controllers
         }
         public class Request0_1
         {
-            public int id_google { get; set; }
+            public string id_google { get; set; }
         }
     }
 }

@@ -10,7 +10,7 @@ namespace APIDelivery.Controllers
 {
     public class Delivery_07_CompleteController : ApiController
     {
-        public String connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=YOUR_PASSWORD;";
+        public String connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
         public SqlConnection cnn;
         public void OpenCon()
         {
@@ -19,8 +19,8 @@ namespace APIDelivery.Controllers
         }
         public void CloseCon()
         {
-            cnn = new SqlConnection(connectionstringprd);
-            cnn.Close();
+            if (cnn != null)
+                cnn.Close();
         }
         private string CadenaConnectionBD()
         {
@@ -75,7 +75,7 @@ namespace APIDelivery.Controllers
             }
             catch (Exception w)
             {
-                if (w is System.Data.SqlClient.SqlException || w is System.NullReferenceException)
+                if (w is System.Data.SqlClient.SqlException || w is System.NullReferenceException || w is Exception)
                 {
                     Respuesta.ResponseCode = w.HResult.ToString();
                     Respuesta.Message = w.Message.ToString();

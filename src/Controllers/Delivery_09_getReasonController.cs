@@ -14,7 +14,7 @@ namespace APIDelivery.Controllers
     public class Delivery_09_getReasonController : ApiController
     {
         //CADENA COMPLETA DE CONEXION       
-        public String connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=<password>;";
+        public String connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         // OBJETO SQL CONNECTION
         public SqlConnection cnn;
@@ -106,10 +106,9 @@ namespace APIDelivery.Controllers
             }
             catch (Exception ex)
             {
-                // Only SqlException and NullReferenceException fill in a code and message. Any
-                // other exception, such as a bad cast from a NULL column, returns whatever the
-                // response held when it was thrown.
-                if (ex is SqlException || ex is NullReferenceException)
+                // Every exception, such as a bad cast from a NULL column, fills in a code and
+                // message with Activo = 0.
+                if (ex is SqlException || ex is NullReferenceException || ex is Exception)
                 {
                     response.ResponseCode = ex.HResult.ToString();
                     response.Message = ex.Message.ToString();

@@ -15,7 +15,7 @@ namespace APIDelivery.Controllers
     {
         public SqlConnection cnn;
 
-        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=YOUR_PASSWORD;";
+        public string connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         public void OpenCon()
         {
@@ -25,8 +25,8 @@ namespace APIDelivery.Controllers
 
         public void CloseCon()
         {
-            cnn = new SqlConnection(connectionstringprd);
-            cnn.Close();
+            if (cnn != null)
+                cnn.Close();
         }
 
 
@@ -157,7 +157,7 @@ namespace APIDelivery.Controllers
             catch (Exception e)
             {
 
-                if (e is SqlException || e is NullReferenceException)
+                if (e is SqlException || e is NullReferenceException || e is Exception)
                 {
                     response.ResponseCode = Convert.ToString(e.HResult);
                     response.Message = Convert.ToString(e.Message);

@@ -15,7 +15,7 @@ namespace APIDelivery.Controllers
     {
 
         //CADENA COMPLETA DE CONEXION       
-        public String connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=<password>;";
+        public String connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         // OBJETO SQL CONNECTION
         public SqlConnection cnn;
@@ -98,9 +98,8 @@ namespace APIDelivery.Controllers
             }
             catch (Exception ex)
             {
-                // Other exception types pass through untouched and the response goes back with
-                // whatever fields were already set.
-                if (ex is SqlException || ex is NullReferenceException)
+                // Every exception type sets a code, a message and Activo = 0.
+                if (ex is SqlException || ex is NullReferenceException || ex is Exception)
                 {
                     response.ResponseCode = ex.HResult.ToString();
                     response.Message = ex.Message.ToString();

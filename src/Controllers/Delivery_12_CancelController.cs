@@ -13,7 +13,7 @@ namespace APIDelivery.Controllers
     public class Delivery_12_CancelController : ApiController
     {
         //CADENA COMPLETA DE CONEXION       
-        public String connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=<password>;";
+        public String connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         // OBJETO SQL CONNECTION
         public SqlConnection cnn;
@@ -84,9 +84,8 @@ namespace APIDelivery.Controllers
             }
             catch (Exception ex)
             {
-                // Only SQL and null-reference failures set a code and Activo = 0; any other
-                // exception returns the response as it stood.
-                if (ex is SqlException || ex is NullReferenceException)
+                // Every failure sets a code and Activo = 0.
+                if (ex is SqlException || ex is NullReferenceException || ex is Exception)
                 {
                     response.ResponseCode = ex.HResult.ToString();
                     response.Message = ex.Message.ToString();

@@ -14,7 +14,7 @@ namespace APIDelivery.Controllers
     public class Delivery_14_Calificacion_PromedioController : ApiController
     {
         //CADENA COMPLETA DE CONEXION       
-        public String connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=<password>;";
+        public String connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         // OBJETO SQL CONNECTION
         public SqlConnection cnn;
@@ -95,6 +95,7 @@ namespace APIDelivery.Controllers
 
                     if (response.Activo == 1)
                     {
+                        calificacion = new Calificacion();
                         calificacion.DailyRate = Convert.ToDouble(sqldr["Promedio"]);
                         list.Add(calificacion);
                     }
@@ -107,9 +108,8 @@ namespace APIDelivery.Controllers
             }
             catch (Exception ex)
             {
-                // Only SqlException and NullReferenceException are turned into an error status
-                // here.
-                if (ex is SqlException || ex is NullReferenceException)
+                // Every exception is turned into an error status here.
+                if (ex is SqlException || ex is NullReferenceException || ex is Exception)
                 {
                     response.ResponseCode = ex.HResult.ToString();
                     response.Message = ex.Message.ToString();
@@ -166,9 +166,8 @@ namespace APIDelivery.Controllers
             }
             catch (Exception ex)
             {
-                // Any other exception type returns the response with whatever fields were already
-                // set.
-                if (ex is SqlException || ex is NullReferenceException)
+                // Every exception type sets a code, a message and Activo = 0.
+                if (ex is SqlException || ex is NullReferenceException || ex is Exception)
                 {
                     response.ResponseCode = ex.HResult.ToString();
                     response.Message = ex.Message.ToString();

@@ -14,7 +14,7 @@ namespace APIDelivery.Controllers
     public class Delivery_15_externalUserListController : ApiController
     {
         //CADENA COMPLETA DE CONEXION       
-        public String connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=<password>;";
+        public String connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         // OBJETO SQL CONNECTION
         public SqlConnection cnn;
@@ -106,8 +106,8 @@ namespace APIDelivery.Controllers
             }
             catch (Exception ex)
             {
-                // Only SqlException and NullReferenceException set a code and Activo = 0.
-                if (ex is SqlException || ex is NullReferenceException)
+                // Every exception sets a code and Activo = 0.
+                if (ex is SqlException || ex is NullReferenceException || ex is Exception)
                 {
                     response.ResponseCode = ex.HResult.ToString();
                     response.Message = ex.Message.ToString();

@@ -14,7 +14,7 @@ namespace APIDelivery.Controllers
     public class Delivery_16_defineRouteController : ApiController
     {
         //CADENA COMPLETA DE CONEXION       
-        public String connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=<password>;";
+        public String connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         // OBJETO SQL CONNECTION
         public SqlConnection cnn;
@@ -98,9 +98,8 @@ namespace APIDelivery.Controllers
             }
             catch (Exception ex)
             {
-                // Other exception types return the response with whatever was set before the
-                // failure.
-                if (ex is SqlException || ex is NullReferenceException)
+                // Every exception type sets a code, a message and Activo = 0.
+                if (ex is SqlException || ex is NullReferenceException || ex is Exception)
                 {
                     response.ResponseCode = ex.HResult.ToString();
                     response.Message = ex.Message.ToString();

@@ -14,7 +14,7 @@ namespace APIDelivery.Controllers
     public class Delivery_18_getpackagePositionController : ApiController
     {
         //CADENA COMPLETA DE CONEXION       
-        public String connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=<password>;";
+        public String connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         // OBJETO SQL CONNECTION
         public SqlConnection cnn;
@@ -102,9 +102,8 @@ namespace APIDelivery.Controllers
             }
             catch (Exception ex)
             {
-                // Any exception other than SqlException or NullReferenceException returns the
-                // response as it stood when it was thrown.
-                if (ex is SqlException || ex is NullReferenceException)
+                // Every exception sets a code, a message and Activo = 0.
+                if (ex is SqlException || ex is NullReferenceException || ex is Exception)
                 {
                     response.ResponseCode = ex.HResult.ToString();
                     response.Message = ex.Message.ToString();

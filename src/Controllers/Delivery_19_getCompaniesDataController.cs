@@ -13,7 +13,7 @@ namespace APIDelivery.Controllers
 {
     public class Delivery_19_getCompaniesDataController : ApiController
     {
-        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=<password>;";
+        public string connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
         public SqlConnection cnn;
 
         public void OpenCon()
@@ -23,8 +23,8 @@ namespace APIDelivery.Controllers
         }
         public void CloseCon()
         {
-            cnn = new SqlConnection(connectionstringprd);
-            cnn.Close();
+            if (cnn != null)
+                cnn.Close();
         }
         //url de conexion desde el WEBCONFIG
         private string CadenaConnectionBD()

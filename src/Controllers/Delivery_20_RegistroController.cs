@@ -13,7 +13,7 @@ namespace APIDelivery.Controllers
 {
     public class Delivery_20_RegistroController : ApiController
     {
-        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=<password>;";
+        public string connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         public SqlConnection cnn;
 
@@ -26,8 +26,8 @@ namespace APIDelivery.Controllers
 
         public void CloseCon()
         {
-            cnn = new SqlConnection(connectionstringprd);
-            cnn.Close();
+            if (cnn != null)
+                cnn.Close();
         }
         #endregion
         private string CadenaConnectionBD()
@@ -60,7 +60,7 @@ namespace APIDelivery.Controllers
                 }
 
                 int digitos = request.telefono.Length;
-                string telefono = request.telefono.Substring(digitos - 4, 4);
+                string telefono = request.telefono.Substring(Math.Max(digitos - 4, 0));
 
                 cnDB.Open();
                 cmd.CommandText = "Delivery_20_Registro";
@@ -89,7 +89,8 @@ namespace APIDelivery.Controllers
             catch (Exception e)
             {
                 if (e is SqlException ||
-                    e is NullReferenceException)
+                    e is NullReferenceException ||
+                    e is Exception)
                 {
                     respuesta.ResponseCode = e.HResult.ToString();
                     respuesta.Message = e.Message.ToString();

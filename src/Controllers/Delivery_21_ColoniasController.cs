@@ -14,7 +14,7 @@ namespace APIDelivery.Controllers
 {
     public class Delivery_21_ColoniasController : ApiController
     {
-        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa; password=<password>;";
+        public string connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
         public SqlConnection cnn;
 
         //url de conexion desde el WEBCONFIG
@@ -30,6 +30,7 @@ namespace APIDelivery.Controllers
         {
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
             JsonArray dataJsondet = new JsonArray();
+            JArray colonias = new JArray();
             SqlCommand command = new SqlCommand();
             ResponseMenu responseOption = new ResponseMenu();
             string descripcionCategory = "";
@@ -79,7 +80,8 @@ namespace APIDelivery.Controllers
                                         valores2 = JArray.FromObject(vardet2);
                                         valores[j]["location"] = valores2;
                                     }
-                                    responseOption.data = valores;                            
+                                    colonias.Merge(valores);
+                                    responseOption.data = colonias;                            
                             }
                         }
                     }

@@ -14,7 +14,7 @@ namespace APIDelivery.Controllers
 {
     public class Delivery_22_Asignacion_de_zonasController : ApiController
     {
-        public String connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=YOUR_PASSWORD;";
+        public String connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         public SqlConnection cnn;
         public void OpenCon()
@@ -24,8 +24,8 @@ namespace APIDelivery.Controllers
         }
         public void CloseCon()
         {
-            cnn = new SqlConnection(connectionstringprd);
-            cnn.Close();
+            if (cnn != null)
+                cnn.Close();
         }
         private string CadenaConnectionBD()
         {
@@ -64,11 +64,12 @@ namespace APIDelivery.Controllers
 
                     using (SqlDataReader dr = cmd.ExecuteReader())
                     {
-                        while (dr.Read())
+                        while (bandera == 0 && dr.Read())
                         {
                             Respuesta.ResponseCode = Convert.ToString(dr["ResponseCode"]);
                             Respuesta.Message = Convert.ToString(dr["Message"]);
                             Respuesta.Activo = Convert.ToInt32(dr["Activo"]);
+                            bandera = Respuesta.Activo == 1 ? 0 : 1;
                         }
                         cnn.Close();
                     }

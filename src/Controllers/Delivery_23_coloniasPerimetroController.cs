@@ -14,7 +14,7 @@ namespace APIDelivery.Controllers
 {
     public class Delivery_23_coloniasPerimetroController : ApiController
     {
-        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=<password>;";
+        public string connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         public SqlConnection cnn;
 
@@ -27,8 +27,8 @@ namespace APIDelivery.Controllers
 
         public void CloseCon()
         {
-            cnn = new SqlConnection(connectionstringprd);
-            cnn.Close();
+            if (cnn != null)
+                cnn.Close();
         }
         #endregion
         private string CadenaConnectionBD()
@@ -79,7 +79,8 @@ namespace APIDelivery.Controllers
             catch (Exception e)
             {
                 if (e is SqlException ||
-                    e is NullReferenceException)
+                    e is NullReferenceException ||
+                    e is Exception)
                 {
                     respuesta.ResponseCode = e.HResult.ToString();
                     respuesta.Message = e.Message.ToString();
@@ -102,7 +103,7 @@ namespace APIDelivery.Controllers
             public string lat { get; set; }
             public string lon { get; set; }
             public double rat { get; set; }
-            public double color { get; set; }
+            public string color { get; set; }
         }
 
     }

@@ -14,7 +14,7 @@ namespace APIDelivery.Controllers
 {
     public class Delivery_24_GetRepartidoresController : ApiController
     {
-        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=<password>;";
+        public string connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         public SqlConnection cnn;
 
@@ -27,8 +27,8 @@ namespace APIDelivery.Controllers
 
         public void CloseCon()
         {
-            cnn = new SqlConnection(connectionstringprd);
-            cnn.Close();
+            if (cnn != null)
+                cnn.Close();
         }
         #endregion
         private string CadenaConnectionBD()
@@ -89,7 +89,8 @@ namespace APIDelivery.Controllers
             catch (Exception e)
             {
                 if (e is SqlException ||
-                    e is NullReferenceException)
+                    e is NullReferenceException ||
+                    e is Exception)
                 {
                     respuesta.ResponseCode = e.HResult.ToString();
                     respuesta.Message = e.Message.ToString();

@@ -14,7 +14,7 @@ namespace APIDelivery.Controllers
 {
     public class Delivery_29_Get_Conductor_documentacionController : ApiController
     {
-        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa; password=<password>;";
+        public string connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         public SqlConnection cnn;
 

@@ -14,7 +14,7 @@ namespace APIDelivery.Controllers
 {
     public class Delivery_30_Get_Logo_SplashController : ApiController
     {
-        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa; password=<password>;";
+        public string connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         public SqlConnection cnn;
 
@@ -34,8 +34,8 @@ namespace APIDelivery.Controllers
 
         public void CloseCon()
         {
-            cnn = new SqlConnection(connectionstringprd);
-            cnn.Close();
+            if (cnn != null)
+                cnn.Close();
         }
         #endregion
         private string CadenaConnectionBD()

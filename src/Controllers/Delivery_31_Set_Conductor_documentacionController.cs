@@ -16,7 +16,7 @@ namespace APIDelivery.Controllers
 {
     public class Delivery_31_Set_Conductor_documentacionController : ApiController
     {
-        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa; password=<password>;";
+        public string connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
         public SqlConnection cnn;
 
         public void OpenCon()
@@ -26,8 +26,8 @@ namespace APIDelivery.Controllers
         }
         public void CloseCon()
         {
-            cnn = new SqlConnection(connectionstringprd);
-            cnn.Close();
+            if (cnn != null)
+                cnn.Close();
         }
         //url de conexion desde el WEBCONFIG
         private string CadenaConnectionBD()

@@ -14,7 +14,7 @@ namespace APIDelivery.Controllers
 {
     public class Delivery_33_Eliminar_ZonasController : ApiController
     {
-        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa; password=<password>;";
+        public string connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
         public SqlConnection cnn;
 
         //url de conexion desde el WEBCONFIG

@@ -76,7 +76,7 @@ namespace APIDelivery.Controllers
             catch (Exception e)
             {
 
-                if (e is SqlException || e is NullReferenceException)
+                if (e is SqlException || e is NullReferenceException || e is Exception)
                 {
                     response.ResponseCode = Convert.ToString(e.HResult);
                     response.Message = Convert.ToString(e.Message);

@@ -14,7 +14,7 @@ namespace APIDelivery.Controllers
 
         public System.Data.SqlClient.SqlConnection cnn;
 
-        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa; password=<password>;";
+        public string connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
 
         private string CadenaConnectionBD()
         {
@@ -74,7 +74,8 @@ namespace APIDelivery.Controllers
                                     ObjLoops2 = objArr33;
                                     ObjLoops1[h]["location"] = ObjLoops2;
                                 }
-                                ResponseColonias.data = ObjLoops1;
+                                jsonArray.Merge(ObjLoops1);
+                                ResponseColonias.data = jsonArray;
                             }
 
                         }

@@ -13,7 +13,7 @@ namespace APIDelivery.Controllers
 
         public System.Data.SqlClient.SqlConnection cnn;
 
-        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa;  password=<password>;";
+        public string connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
         public void OpenCon()
         {
             cnn = new SqlConnection(connectionstringprd);
@@ -24,8 +24,8 @@ namespace APIDelivery.Controllers
         /// cerrar conexion 
         public void CloseCon()
         {
-            cnn = new SqlConnection(connectionstringprd);
-            cnn.Close();
+            if (cnn != null)
+                cnn.Close();
         }
 
         /// obtencion de cadena de conexion 

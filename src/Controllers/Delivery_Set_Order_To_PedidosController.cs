@@ -45,7 +45,7 @@ namespace APIDelivery.Controllers
             catch (Exception ee)
 
             {
-                if (ee is SqlException || ee is NullReferenceException)
+                if (ee is SqlException || ee is NullReferenceException || ee is Exception)
                 {
                     NewRegistro.ResponseCode = ee.HResult.ToString();
                     NewRegistro.Message = ee.Message.ToString();

@@ -10,7 +10,7 @@ namespace APIDelivery.Controllers
 {
     public class Delivery_validar_DatosController : ApiController
     {
-        public string connectionstringprd = "server=192.168.3.45,4326; database=DB_CORPORATIVA_DEV; user id=sa; password=<password>;";
+        public string connectionstringprd = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
         public SqlConnection cnn;
 
         //url de conexion desde el WEBCONFIG
@@ -61,7 +61,7 @@ namespace APIDelivery.Controllers
             }
             catch (Exception tle)
             {
-                if (tle is SqlException || tle is NullReferenceException)
+                if (tle is SqlException || tle is NullReferenceException || tle is Exception)
                 {
                     response.ResponseCode = tle.HResult.ToString();
                     response.Message = tle.Message.ToString();

@@ -3,7 +3,7 @@ using System.Web;
 namespace APIDelivery.Models
 {
     /// <summary>
-    /// logeado, id_perfil and id_google are ints, so missing values read as 0, not null.
+    /// logeado and id_perfil are ints, so missing values read as 0, not null.
     /// </summary>
     public class Login
     {
@@ -16,6 +16,6 @@ namespace APIDelivery.Models
         public int logeado { get; set; }
         public int id_perfil { get; set; }
         public string perfil { get; set; }
-        public int id_google { get; set; }
+        public string id_google { get; set; }
     }
 }
