@@ -8,7 +8,6 @@ using System.Web.Script.Serialization;
 using APIDelivery.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using static APIDelivery.Controllers.DeliveryController;
 
 namespace APIDelivery.Controllers
 {

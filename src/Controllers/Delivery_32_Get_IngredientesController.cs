@@ -6,7 +6,6 @@ using System.Web.Http;
 using APIDelivery.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using static APIDelivery.Controllers.DeliveryController;
 
 namespace APIDelivery.Controllers
 {

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Web.Http;
 using APIDelivery.Models;
-using static APIDelivery.Controllers.DeliveryController;
 
 namespace APIDelivery.Controllers
 {
