@@ -43,7 +43,7 @@ namespace APIDelivery.Controllers
 
         [System.Web.Http.HttpPost]
         [System.Web.Http.Route("api/[Delivery_00_GetOrderController]/Find")]
-        public System.Web.Http.Results.JsonResult<APIDelivery.Models.ResponseMenu> WS_MenuItems([FromBody] RequestPGO request)
+        public System.Web.Http.Results.JsonResult<APIDelivery.Models.ResponseMenu> WS_GetOrders([FromBody] RequestPGO request)
         {
             var connection = new SqlConnection(CadenaConnectionBD());
             SqlCommand Command = new SqlCommand();

@@ -34,7 +34,7 @@ namespace APIDelivery.Controllers
 
         [HttpPost]
         [Route("api/[Delivery_19_getCompaniesDataController]/Find")] 
-        public System.Web.Http.Results.JsonResult<ResponseMenu> WS_MenuItems([FromBody] Requestmenu request)
+        public System.Web.Http.Results.JsonResult<ResponseMenu> WS_getCompaniesData([FromBody] Requestmenu request)
         {
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
             SqlCommand command = new SqlCommand();

@@ -39,7 +39,7 @@ namespace APIDelivery.Controllers
 
         [System.Web.Http.Route("api/[Delivery_23_coloniasPerimetroController]/Find")]
         [System.Web.Http.HttpPost]
-        public JsonResult<Response> SendPosition([FromBody] Request23 request)
+        public JsonResult<Response> coloniasPerimetro([FromBody] Request23 request)
         {
             
 

@@ -39,7 +39,7 @@ namespace APIDelivery.Controllers
 
         [System.Web.Http.Route("api/[Delivery_24_GetRepartidoresController]/Find")]
         [System.Web.Http.HttpPost]
-        public JsonResult<Response> SendPosition([FromBody] Request24 request)
+        public JsonResult<Response> GetRepartidores([FromBody] Request24 request)
         {
             
 

@@ -18,7 +18,7 @@ namespace APIDelivery.Controllers
 
         [System.Web.Http.HttpPost]
         [System.Web.Http.Route("api/[Delivery_Cancelacion_CC_ZPController]/Find")]
-        public System.Web.Http.Results.JsonResult<APIDelivery.Models.Response> WS_Set_OTP([FromBody] RequestCCZP request)
+        public System.Web.Http.Results.JsonResult<APIDelivery.Models.Response> WS_Cancelacion_CC_ZP([FromBody] RequestCCZP request)
         {
             var connection = new SqlConnection(CadenaConnectionBD());
             JArray jsonArray = new JArray();

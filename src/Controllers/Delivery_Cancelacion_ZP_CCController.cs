@@ -29,7 +29,7 @@ namespace APIDelivery.Controllers
 
 
         [HttpPost, Route("api/[Delivery_Cancelacion_ZP_CCController]/Find")]
-        public JsonResult<Response> WS_Set_OTP([FromBody] RequestZPCC request)
+        public JsonResult<Response> WS_Cancelacion_ZP_CC([FromBody] RequestZPCC request)
         {
 
 

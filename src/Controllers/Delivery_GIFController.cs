@@ -21,7 +21,7 @@ namespace APIDelivery.Controllers
         }
 
         [HttpPost, Route("api/[Delivery_GIFController]/Find")]
-        public JsonResult<ResponseMenu> WS_MenuItems([FromBody] RequestIC request)
+        public JsonResult<ResponseMenu> WS_GIF([FromBody] RequestIC request)
         {
 
 

@@ -18,7 +18,7 @@ namespace APIDelivery.Controllers
         }
         [HttpPost]
         [Route("api/[Delivery_GetMenuItemsController]/Find")]
-        public System.Web.Http.Results.JsonResult<Response> WS_Login([FromBody] RequestMI request)
+        public System.Web.Http.Results.JsonResult<Response> WS_MenuItems([FromBody] RequestMI request)
         {
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
             JsonArray arreglo = new JsonArray();

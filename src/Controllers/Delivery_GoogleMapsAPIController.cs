@@ -26,7 +26,7 @@ namespace APIDelivery.Controllers
         }
 
         [HttpPost, Route("api/[Delivery_GoogleMapsAPIController]/Find")]
-        public JsonResult<ResponseMenu> WS_MenuItems([FromBody] RequestGMCT request)
+        public JsonResult<ResponseMenu> WS_GoogleMapsAPI([FromBody] RequestGMCT request)
         {
 
 

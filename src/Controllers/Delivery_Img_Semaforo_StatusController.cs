@@ -20,7 +20,7 @@ namespace APIDelivery.Controllers
         }
 
         [HttpPost, Route("api/[Delivery_Img_Semaforo_StatusController]/Find")]
-        public JsonResult<ResponseMenu> WS_MenuItems([FromBody] RequestISSC request)
+        public JsonResult<ResponseMenu> WS_Img_Semaforo_Status([FromBody] RequestISSC request)
         {
 
 

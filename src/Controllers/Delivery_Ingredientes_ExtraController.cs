@@ -44,7 +44,7 @@ namespace APIDelivery.Controllers
         }
 
         [HttpPost, Route("api/[Delivery_Ingredientes_ExtraController]/Find")]
-        public JsonResult<ResponseMenu> WS_MenuItems([FromBody] Requestmenu1 request)
+        public JsonResult<ResponseMenu> WS_Ingredientes_Extra([FromBody] Requestmenu1 request)
         {
 
             SqlConnection connection = new SqlConnection(CadenaConnectionBD());

@@ -39,7 +39,7 @@ namespace APIDelivery.Controllers
 
         [System.Web.Http.HttpPost]
         [System.Web.Http.Route("api/[Delivery_Repartidor_Asignacion_OrdenController]/Find")]
-        public System.Web.Http.Results.JsonResult<APIDelivery.Models.ResponseMenu> WS_MenuItems([FromBody] RequestDRAO request)
+        public System.Web.Http.Results.JsonResult<APIDelivery.Models.ResponseMenu> WS_Asignacion_Orden([FromBody] RequestDRAO request)
         {
             var connection = new SqlConnection(CadenaConnectionBD());
             SqlCommand Command = new SqlCommand();

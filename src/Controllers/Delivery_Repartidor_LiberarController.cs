@@ -39,7 +39,7 @@ namespace APIDelivery.Controllers
 
         [System.Web.Http.HttpPost]
         [System.Web.Http.Route("api/[Delivery_Repartidor_LiberarController]/Find")]
-        public System.Web.Http.Results.JsonResult<APIDelivery.Models.ResponseMenu> WS_MenuItems([FromBody] RequestDRL request)
+        public System.Web.Http.Results.JsonResult<APIDelivery.Models.ResponseMenu> WS_Liberar([FromBody] RequestDRL request)
         {
             var connection = new SqlConnection(CadenaConnectionBD());
             SqlCommand Command = new SqlCommand();

@@ -46,7 +46,7 @@ namespace APIDelivery.Controllers
         }
 
         [HttpPost, Route("api/[Delivery_Repartidores_Mas_Cercanos_ListaController]/Find")]
-        public JsonResult<ResponseMenu> WS_MenuItems([FromBody] RequestRMCL request)
+        public JsonResult<ResponseMenu> WS_Repartidores_Mas_Cercanos([FromBody] RequestRMCL request)
         {
 
             SqlConnection connection = new SqlConnection(CadenaConnectionBD());
