@@ -17,7 +17,7 @@ namespace APIDelivery.Controllers
         }
         [HttpPost]
         [Route("api/[Delivery_01_Login_with_Google_Controller]/Find")]
-        public System.Web.Http.Results.JsonResult<Response> WS_Login([FromBody] Request0_1 request)
+        public System.Web.Http.Results.JsonResult<Response> WS_Login([FromBody] Request01_Google request)
         {
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
             JsonArray arreglo = new JsonArray();
@@ -68,7 +68,7 @@ namespace APIDelivery.Controllers
                 cnn.Close();
             }
         }
-        public class Request0_1
+        public class Request01_Google
         {
             public string id_google { get; set; }
         }

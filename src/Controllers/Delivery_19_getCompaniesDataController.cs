@@ -34,7 +34,7 @@ namespace APIDelivery.Controllers
 
         [HttpPost]
         [Route("api/[Delivery_19_getCompaniesDataController]/Find")] 
-        public System.Web.Http.Results.JsonResult<ResponseMenu> WS_getCompaniesData([FromBody] Requestmenu request)
+        public System.Web.Http.Results.JsonResult<ResponseMenu> WS_getCompaniesData([FromBody] Request19 request)
         {
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
             SqlCommand command = new SqlCommand();
@@ -88,7 +88,7 @@ namespace APIDelivery.Controllers
                 cnn.Close();
             }
         }
-        public class Requestmenu
+        public class Request19
         {
             public string token { get; set; }
             public int modo { get; set; }

@@ -25,7 +25,7 @@ namespace APIDelivery.Controllers
 
         [HttpPost]
         [Route("api/[Delivery_21_Colonias_Controller]/Find")]
-        public System.Web.Http.Results.JsonResult<ResponseMenu> Get_Colonias([FromBody] Request0_1_2_3_ request)
+        public System.Web.Http.Results.JsonResult<ResponseMenu> Get_Colonias([FromBody] Request21 request)
         {
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
             JsonArray dataJsondet = new JsonArray();
@@ -103,7 +103,7 @@ namespace APIDelivery.Controllers
                 cnn.Close();
             }
         }
-        public class Request0_1_2_3_
+        public class Request21
         {
             public string token { get; set; }
             public bool swiitch { get; set; }            

@@ -27,7 +27,7 @@ namespace APIDelivery.Controllers
 
         [System.Web.Http.Route("api/[Delivery_29_Get_Conductor_documentacionController]/Find")]
         [System.Web.Http.HttpPost]
-        public JsonResult<ResponseMenu> Get_Documentacion([FromBody] Request0_1_2_3_4 request)
+        public JsonResult<ResponseMenu> Get_Documentacion([FromBody] Request29 request)
         {
             SqlConnection cnDB = new SqlConnection(CadenaConnectionBD());
 
@@ -119,7 +119,7 @@ namespace APIDelivery.Controllers
 
         }
 
-        public class Request0_1_2_3_4
+        public class Request29
         {
             public string token { get; set; }
 

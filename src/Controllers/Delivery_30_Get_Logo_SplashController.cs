@@ -47,7 +47,7 @@ namespace APIDelivery.Controllers
 
         [System.Web.Http.Route("api/[Delivery_30_Get_Logo_SplashController]/Find")]
         [System.Web.Http.HttpPost]
-        public JsonResult<ResponseMenu> Logo_Splash([FromBody] Request0_1_2_3_4_5_6 request)
+        public JsonResult<ResponseMenu> Logo_Splash([FromBody] Request30 request)
         {
             SqlConnection cnDB = new SqlConnection(CadenaConnectionBD());
 
@@ -134,7 +134,7 @@ namespace APIDelivery.Controllers
 
         }
 
-        public class Request0_1_2_3_4_5_6
+        public class Request30
         {
             public string token { get; set; }
         }

@@ -25,7 +25,7 @@ namespace APIDelivery.Controllers
 
         [HttpPost]
         [Route("api/[Delivery_33_Eliminar_ZonasController]/Find")] 
-        public System.Web.Http.Results.JsonResult<Response> Eliminar_Zona([FromBody] Request0_1_2_3_4_5 request)
+        public System.Web.Http.Results.JsonResult<Response> Eliminar_Zona([FromBody] Request33 request)
         {            
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
             JsonArray dataJsondet = new JsonArray();
@@ -70,7 +70,7 @@ namespace APIDelivery.Controllers
             }
         }
 
-        public class Request0_1_2_3_4_5
+        public class Request33
         {
             public string token { get; set; }
             public int id_colonia { get; set; }                                	          

@@ -18,7 +18,7 @@ namespace APIDelivery.Controllers
 
         [System.Web.Http.HttpPost]
         [System.Web.Http.Route("api/[Delivery_CallCenter_To_CalleroController]/Find")]
-        public System.Web.Http.Results.JsonResult<APIDelivery.Models.Response> WS_CallCenter_To_Callero([FromBody] RequestSPTP1 request)
+        public System.Web.Http.Results.JsonResult<APIDelivery.Models.Response> WS_CallCenter_To_Callero([FromBody] RequestCCTC request)
         {
             var connection = new SqlConnection(CadenaConnectionBD());
             JArray jsonArray = new JArray();
@@ -63,7 +63,7 @@ namespace APIDelivery.Controllers
         /// <summary>
         /// Request Input
         /// </summary>
-        public class RequestSPTP1
+        public class RequestCCTC
         {
             public int id_orden { get; set; }
             public string lat { get; set; }

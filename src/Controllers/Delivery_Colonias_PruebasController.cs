@@ -26,7 +26,7 @@ namespace APIDelivery.Controllers
 
         [System.Web.Http.HttpPost]
         [System.Web.Http.Route("api/[Delivery_Colonias_PruebasController]/Find")]
-        public System.Web.Http.Results.JsonResult<APIDelivery.Models.ResponseMenu> Get_Colonias([FromBody] Request0_CP request)
+        public System.Web.Http.Results.JsonResult<APIDelivery.Models.ResponseMenu> Get_Colonias([FromBody] RequestCP request)
         {
 
             var connection = new SqlConnection(CadenaConnectionBD());
@@ -103,7 +103,7 @@ namespace APIDelivery.Controllers
         /// <summary>
         /// Request Input
         /// </summary>
-        public class Request0_CP
+        public class RequestCP
         {
             public string token { get; set; }
             public Boolean swiitch { get; set; }

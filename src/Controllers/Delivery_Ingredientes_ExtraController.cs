@@ -38,13 +38,13 @@ namespace APIDelivery.Controllers
             return cn;
         }
 
-        public class Requestmenu1
+        public class RequestIE
         {
             public string SUC { get; set; }
         }
 
         [HttpPost, Route("api/[Delivery_Ingredientes_ExtraController]/Find")]
-        public JsonResult<ResponseMenu> WS_Ingredientes_Extra([FromBody] Requestmenu1 request)
+        public JsonResult<ResponseMenu> WS_Ingredientes_Extra([FromBody] RequestIE request)
         {
 
             SqlConnection connection = new SqlConnection(CadenaConnectionBD());

@@ -21,7 +21,7 @@ namespace APIDelivery.Controllers
 
         [HttpPost]
         [Route("api/[Delivery_validar_Datos]/Find")] 
-        public System.Web.Http.Results.JsonResult<Response> ValidarDatos([FromBody] Request0_1_2 request)
+        public System.Web.Http.Results.JsonResult<Response> ValidarDatos([FromBody] RequestVD request)
         {            
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
             JsonArray dataJsondet = new JsonArray();
@@ -74,7 +74,7 @@ namespace APIDelivery.Controllers
             }
         }
         
-        public class Request0_1_2
+        public class RequestVD
         {
             public string nombre { get; set; }
             public string apellido { get; set; }
