@@ -58,11 +58,11 @@ namespace APIDelivery.Controllers
                     }
                     if (Convert.ToInt32(dr["orden"]) == 2)
                     {
-                        Menu msyp = new Menu();
-                        msyp.cve_object = Convert.ToString(dr["ResponseCode"]);
-                        msyp.obj_name = Convert.ToString(dr["Message"]);
-                        msyp.access_flag = Convert.ToInt32(dr["Activo"]);
-                        arreglo.Add(msyp);
+                        Menu menu = new Menu();
+                        menu.cve_object = Convert.ToString(dr["ResponseCode"]);
+                        menu.obj_name = Convert.ToString(dr["Message"]);
+                        menu.access_flag = Convert.ToInt32(dr["Activo"]);
+                        arreglo.Add(menu);
                     }
                 }
                 Respuesta.data = arreglo;

@@ -47,7 +47,7 @@ namespace APIDelivery.Controllers
         {
             var connection = new SqlConnection(CadenaConnectionBD());
             SqlCommand Command = new SqlCommand();
-            APIDelivery.Models.ResponseMenu MenuItems = new APIDelivery.Models.ResponseMenu();
+            APIDelivery.Models.ResponseMenu response = new APIDelivery.Models.ResponseMenu();
 
             JArray jsonArrayx = new JArray();
             string result = "";
@@ -68,9 +68,9 @@ namespace APIDelivery.Controllers
                 {
                     while (reader.Read())
                     {
-                        MenuItems.ResponseCode = Convert.ToString(reader["ResponseCode"]);
-                        MenuItems.Message = Convert.ToString(reader["Message"]);
-                        MenuItems.Activo = Convert.ToInt32(reader["Activo"]);
+                        response.ResponseCode = Convert.ToString(reader["ResponseCode"]);
+                        response.Message = Convert.ToString(reader["Message"]);
+                        response.Activo = Convert.ToInt32(reader["Activo"]);
                         result = Convert.ToString(reader["Orden"]);
 
                         result2 = result.Replace("\"paquetes\":0", "\"paquetes\":[]");
@@ -79,18 +79,18 @@ namespace APIDelivery.Controllers
                         result5 = result4.Replace("\"repartidorAsignado\":0", "\"repartidorAsignado\":null");
                         dynamic obj = JsonConvert.DeserializeObject(result5);
                         jsonArrayx = obj;
-                        MenuItems.data = jsonArrayx;
+                        response.data = jsonArrayx;
                     }
                     connection.Close();
                 }
-                return Json(MenuItems);
+                return Json(response);
             }
             catch (Exception s)
             {
-                MenuItems.ResponseCode = s.HResult.ToString();
-                MenuItems.Message = s.Message.ToString();
-                MenuItems.Activo = 0;
-                return Json(MenuItems);
+                response.ResponseCode = s.HResult.ToString();
+                response.Message = s.Message.ToString();
+                response.Activo = 0;
+                return Json(response);
             }
             finally
             {

@@ -53,14 +53,14 @@ namespace APIDelivery.Controllers
                 cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@ID", System.Data.SqlDbType.Int));
                 cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@NME", System.Data.SqlDbType.NVarChar));
 
-                foreach (Zonas response in request.zonas)
+                foreach (Zonas zona in request.zonas)
                 {
                     cnn.Open();
-                    coordenadas = JsonConvert.SerializeObject(response.puntos);
+                    coordenadas = JsonConvert.SerializeObject(zona.puntos);
                     cmd.Parameters["@TKN"].Value = request.token;
                     cmd.Parameters["@ZNAS"].Value = coordenadas;
-                    cmd.Parameters["@ID"].Value = Convert.ToInt32(response.coloniaid);
-                    cmd.Parameters["@NME"].Value = response.nombre;
+                    cmd.Parameters["@ID"].Value = Convert.ToInt32(zona.coloniaid);
+                    cmd.Parameters["@NME"].Value = zona.nombre;
 
                     using (SqlDataReader dr = cmd.ExecuteReader())
                     {

@@ -55,7 +55,7 @@ namespace APIDelivery.Controllers
 
             SqlCommand cmd = new SqlCommand();
             ResponseMenu response = new ResponseMenu();
-            string documentacion = "";
+            string splash = "";
 
 
             try
@@ -81,9 +81,9 @@ namespace APIDelivery.Controllers
                     }
                     else
                     {
-                        documentacion = Convert.ToString(reader["splash"]);
+                        splash = Convert.ToString(reader["splash"]);
 
-                        dynamic array = JsonConvert.DeserializeObject(documentacion);
+                        dynamic array = JsonConvert.DeserializeObject(splash);
 
                         JArray array64 = new JArray();
 

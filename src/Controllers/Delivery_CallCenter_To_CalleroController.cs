@@ -23,7 +23,7 @@ namespace APIDelivery.Controllers
             var connection = new SqlConnection(CadenaConnectionBD());
             JArray jsonArray = new JArray();
             SqlCommand Command = new SqlCommand();
-            APIDelivery.Models.Response NewRegistro = new APIDelivery.Models.Response();
+            APIDelivery.Models.Response response = new APIDelivery.Models.Response();
             try
             {
                 connection.Open();
@@ -37,22 +37,22 @@ namespace APIDelivery.Controllers
                 SqlDataReader reader = Command.ExecuteReader();
                 if (reader.Read())
                 {
-                    NewRegistro.ResponseCode = "En proceso ";
-                    NewRegistro.Message = "Su orden fue enviada";
-                    NewRegistro.Activo = 1;
+                    response.ResponseCode = "En proceso ";
+                    response.Message = "Su orden fue enviada";
+                    response.Activo = 1;
                 }
-                return Json(NewRegistro);
+                return Json(response);
             }
             catch (Exception ee)
 
             {
                 if (ee is SqlException || ee is NullReferenceException || ee is Exception)
                 {
-                    NewRegistro.ResponseCode = ee.HResult.ToString();
-                    NewRegistro.Message = ee.Message.ToString();
-                    NewRegistro.Activo = 0;
+                    response.ResponseCode = ee.HResult.ToString();
+                    response.Message = ee.Message.ToString();
+                    response.Activo = 0;
                 }
-                return Json(NewRegistro);
+                return Json(response);
             }
             finally
             {

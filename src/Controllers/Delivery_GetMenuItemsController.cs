@@ -24,7 +24,7 @@ namespace APIDelivery.Controllers
             JsonArray arreglo = new JsonArray();
             SqlCommand cmd = new SqlCommand();
             Response Respuesta = new Response();
-            MenuItems clsCliente = new MenuItems();
+            MenuItems menuItem = new MenuItems();
             try
             {
                 cnn.Open();
@@ -37,22 +37,22 @@ namespace APIDelivery.Controllers
                 System.Data.SqlClient.SqlDataReader dr = cmd.ExecuteReader();
                 while (dr.Read())
                 {
-                    clsCliente = new MenuItems();
-                    clsCliente.codigo_empresa = Convert.ToString(dr["Empresa"]);
-                    clsCliente.id_empresa = Convert.ToInt32(dr["Id_Empresa"]);
-                    clsCliente.codigo_sucursal = Convert.ToString(dr["Sucursal"]);
-                    clsCliente.nombre = Convert.ToString(dr["Sucursal_Nombre"]);
-                    clsCliente.Id_sucursal = Convert.ToInt32(dr["Id_Sucursal"]);
-                    clsCliente.latitud = Convert.ToDouble(dr["sucursalLat"]);
-                    clsCliente.longitud = Convert.ToDouble(dr["sucursalLong"]);
-                    clsCliente.hora_apertura = Convert.ToString(dr["sucursalApertura"]);
-                    clsCliente.hora_cierre = Convert.ToString(dr["sucursalCierre"]);
-                    clsCliente.nombre_producto_clasificacion = Convert.ToString(dr["Clasificación"]);
-                    clsCliente.sku = Convert.ToString(dr["Clave"]);
-                    clsCliente.nombre_sku = Convert.ToString(dr["Nombre"]);
-                    clsCliente.precio_publico = Convert.ToString(dr["Precio"]);
-                    clsCliente.path_imagen = Convert.ToString(dr["Imagen"]);
-                    arreglo.Add(clsCliente);
+                    menuItem = new MenuItems();
+                    menuItem.codigo_empresa = Convert.ToString(dr["Empresa"]);
+                    menuItem.id_empresa = Convert.ToInt32(dr["Id_Empresa"]);
+                    menuItem.codigo_sucursal = Convert.ToString(dr["Sucursal"]);
+                    menuItem.nombre = Convert.ToString(dr["Sucursal_Nombre"]);
+                    menuItem.Id_sucursal = Convert.ToInt32(dr["Id_Sucursal"]);
+                    menuItem.latitud = Convert.ToDouble(dr["sucursalLat"]);
+                    menuItem.longitud = Convert.ToDouble(dr["sucursalLong"]);
+                    menuItem.hora_apertura = Convert.ToString(dr["sucursalApertura"]);
+                    menuItem.hora_cierre = Convert.ToString(dr["sucursalCierre"]);
+                    menuItem.nombre_producto_clasificacion = Convert.ToString(dr["Clasificación"]);
+                    menuItem.sku = Convert.ToString(dr["Clave"]);
+                    menuItem.nombre_sku = Convert.ToString(dr["Nombre"]);
+                    menuItem.precio_publico = Convert.ToString(dr["Precio"]);
+                    menuItem.path_imagen = Convert.ToString(dr["Imagen"]);
+                    arreglo.Add(menuItem);
                     Respuesta.data = arreglo;
                 }
                 return Json(Respuesta);

@@ -22,7 +22,7 @@ namespace APIDelivery.Controllers
         {
             int tokenTamanio = 4; //tamaño maximo del token, puede ser independiente al tamaño de cada bloque
             int sizeBloque = 4; //tamaño de cada bloque de caracteres
-            char single = '-';
+            char separador = '-';
 
             StringBuilder token = new StringBuilder();
             string s = "AaBbCcDdEeFfGgHhIiJjKkLlMmNnOoPpQqRrSsTtUuVvWwXxYyZz0123456789";
@@ -35,7 +35,7 @@ namespace APIDelivery.Controllers
                         int result = siguienteIndice(random, s.Length);
                         token.Append(s[result]);
                     }
-                    if (j < tokenTamanio - 1) { token.Append(single); }
+                    if (j < tokenTamanio - 1) { token.Append(separador); }
                 }
             }
 

@@ -43,7 +43,7 @@ namespace APIDelivery.Controllers
         {
             var connection = new SqlConnection(CadenaConnectionBD());
             SqlCommand Command = new SqlCommand();
-            APIDelivery.Models.ResponseMenu MenuItems = new APIDelivery.Models.ResponseMenu();
+            APIDelivery.Models.ResponseMenu response = new APIDelivery.Models.ResponseMenu();
             try
             {
                 connection.Open();
@@ -56,20 +56,20 @@ namespace APIDelivery.Controllers
                 {
                     while (reader.Read())
                     {
-                        MenuItems.ResponseCode = Convert.ToString(reader["ResponseCode"]);
-                        MenuItems.Message = Convert.ToString(reader["Message"]);
-                        MenuItems.Activo = Convert.ToInt32(reader["Activo"]);
+                        response.ResponseCode = Convert.ToString(reader["ResponseCode"]);
+                        response.Message = Convert.ToString(reader["Message"]);
+                        response.Activo = Convert.ToInt32(reader["Activo"]);
                     }
                     connection.Close();
                 }
-                return Json(MenuItems);
+                return Json(response);
             }
             catch (Exception s)
             {
-                MenuItems.ResponseCode = s.HResult.ToString();
-                MenuItems.Message = s.Message.ToString();
-                MenuItems.Activo = 0;
-                return Json(MenuItems);
+                response.ResponseCode = s.HResult.ToString();
+                response.Message = s.Message.ToString();
+                response.Activo = 0;
+                return Json(response);
             }
             finally
             {
