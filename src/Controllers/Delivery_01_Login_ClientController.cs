@@ -12,7 +12,7 @@ namespace APIDelivery.Controllers
     {
         private string CadenaConnectionBD()
         {
-            string CadenaConn = ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            string CadenaConn = ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return CadenaConn;
         }
         [HttpPost]
@@ -60,7 +60,7 @@ namespace APIDelivery.Controllers
                 if (w is System.Data.SqlClient.SqlException || w is System.NullReferenceException || w is Exception)
                 {
                     Respuesta.ResponseCode = w.HResult.ToString();
-                    Respuesta.Message = w.Message.ToString();
+                    Respuesta.Message = w.Message;
                     Respuesta.Activo = 0;
                 }
                 return Json(Respuesta);

@@ -33,7 +33,7 @@ namespace APIDelivery.Controllers
         //method Cadena de Conexion
         private string CadenaConnectionBD()
         {
-            string cn = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            string cn = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return cn;
         }
 
@@ -160,9 +160,9 @@ namespace APIDelivery.Controllers
                 if (e is SqlException || e is NullReferenceException || e is Exception)
                 {
                     response.ResponseCode = Convert.ToString(e.HResult);
-                    response.Message = Convert.ToString(e.Message);
-                    response.Activo = Convert.ToInt32(0);
-                    response.id_order = Convert.ToInt32(0);
+                    response.Message = e.Message;
+                    response.Activo = 0;
+                    response.id_order = 0;
                 }
 
                 return Json(response);

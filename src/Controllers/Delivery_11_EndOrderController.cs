@@ -102,7 +102,7 @@ namespace APIDelivery.Controllers
                 if (ex is SqlException || ex is NullReferenceException || ex is Exception)
                 {
                     response.ResponseCode = ex.HResult.ToString();
-                    response.Message = ex.Message.ToString();
+                    response.Message = ex.Message;
                     response.Activo = 0;
                 }
 

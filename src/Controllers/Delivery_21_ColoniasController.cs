@@ -19,7 +19,7 @@ namespace APIDelivery.Controllers
         //url de conexion desde el WEBCONFIG
         private string CadenaConnectionBD()
         {
-            string strConexion = ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            string strConexion = ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return strConexion;
         }
 
@@ -93,7 +93,7 @@ namespace APIDelivery.Controllers
                 if (tle is SqlException || tle is NullReferenceException || tle is Exception)
                 {
                     responseOption.ResponseCode = tle.HResult.ToString();
-                    responseOption.Message = tle.Message.ToString();
+                    responseOption.Message = tle.Message;
                     responseOption.Activo = 0;
                 }
                 return Json(responseOption);

@@ -29,7 +29,7 @@ namespace APIDelivery.Controllers
         }
         private string CadenaConnectionBD()
         {
-            string CadenaConn = ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            string CadenaConn = ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return CadenaConn;
         }
         [HttpPost]
@@ -59,7 +59,7 @@ namespace APIDelivery.Controllers
                     coordenadas = JsonConvert.SerializeObject(zona.puntos);
                     cmd.Parameters["@TKN"].Value = request.token;
                     cmd.Parameters["@ZNAS"].Value = coordenadas;
-                    cmd.Parameters["@ID"].Value = Convert.ToInt32(zona.coloniaid);
+                    cmd.Parameters["@ID"].Value = zona.coloniaid;
                     cmd.Parameters["@NME"].Value = zona.nombre;
 
                     using (SqlDataReader dr = cmd.ExecuteReader())
@@ -80,7 +80,7 @@ namespace APIDelivery.Controllers
             catch (Exception w)
             {
                 Respuesta.ResponseCode = w.HResult.ToString();
-                Respuesta.Message = w.Message.ToString();
+                Respuesta.Message = w.Message;
                 Respuesta.Activo = 0;
                 Respuesta.data = new JArray();
                 return Json(Respuesta);

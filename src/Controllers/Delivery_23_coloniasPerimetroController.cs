@@ -33,7 +33,7 @@ namespace APIDelivery.Controllers
         #endregion
         private string CadenaConnectionBD()
         {
-            string ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            string ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return ConnectionString;
         }
 
@@ -83,7 +83,7 @@ namespace APIDelivery.Controllers
                     e is Exception)
                 {
                     respuesta.ResponseCode = e.HResult.ToString();
-                    respuesta.Message = e.Message.ToString();
+                    respuesta.Message = e.Message;
                     respuesta.Activo = 0;
                 }
 

@@ -20,7 +20,7 @@ namespace APIDelivery.Controllers
 
         private string CadenaConnectionBD()
         {
-            string ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            string ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return ConnectionString;
         }
 
@@ -106,7 +106,7 @@ namespace APIDelivery.Controllers
                     e is Exception)
                 {
                     response.ResponseCode = e.HResult.ToString();
-                    response.Message = e.Message.ToString();
+                    response.Message = e.Message;
                     response.Activo = 0;
                 }
 

@@ -40,7 +40,7 @@ namespace APIDelivery.Controllers
         #endregion
         private string CadenaConnectionBD()
         {
-            string ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            string ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return ConnectionString;
         }
 
@@ -121,7 +121,7 @@ namespace APIDelivery.Controllers
                     e is Exception)
                 {
                     response.ResponseCode = e.HResult.ToString();
-                    response.Message = e.Message.ToString();
+                    response.Message = e.Message;
                     response.Activo = 0;
                 }
 

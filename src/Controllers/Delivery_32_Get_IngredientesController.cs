@@ -27,7 +27,7 @@ namespace APIDelivery.Controllers
         //url de conexion desde el WEBCONFIG
         private string CadenaConnectionBD()
         {
-            string strConexion = ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            string strConexion = ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return strConexion;
         }
 
@@ -90,7 +90,7 @@ namespace APIDelivery.Controllers
             catch (Exception ex)
             {
                 responseOption.ResponseCode = ex.HResult.ToString();
-                responseOption.Message = ex.Message.ToString();
+                responseOption.Message = ex.Message;
                 responseOption.Activo = 0;
                 responseOption.data = new JArray();
                 return Json(responseOption);

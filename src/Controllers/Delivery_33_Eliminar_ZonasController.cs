@@ -19,7 +19,7 @@ namespace APIDelivery.Controllers
         //url de conexion desde el WEBCONFIG
         private string CadenaConnectionBD()
         {
-            string strConexion = ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            string strConexion = ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return strConexion;
         }
 
@@ -59,7 +59,7 @@ namespace APIDelivery.Controllers
                 if (tle is SqlException || tle is NullReferenceException || tle is Exception)
                 {
                     response.ResponseCode = tle.HResult.ToString();
-                    response.Message = tle.Message.ToString();
+                    response.Message = tle.Message;
                     response.Activo = 0;
                 }
                 return Json(response);

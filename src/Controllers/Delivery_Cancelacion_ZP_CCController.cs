@@ -16,7 +16,7 @@ namespace APIDelivery.Controllers
         //method Cadena de Conexion
         private string CadenaConnectionBD()
         {
-            string cn = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            string cn = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return cn;
         }
 
@@ -79,8 +79,8 @@ namespace APIDelivery.Controllers
                 if (e is SqlException || e is NullReferenceException || e is Exception)
                 {
                     response.ResponseCode = Convert.ToString(e.HResult);
-                    response.Message = Convert.ToString(e.Message);
-                    response.Activo = Convert.ToInt32(0);
+                    response.Message = e.Message;
+                    response.Activo = 0;
                 }
 
                 return Json(response);

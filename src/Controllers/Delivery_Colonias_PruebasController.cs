@@ -18,7 +18,7 @@ namespace APIDelivery.Controllers
 
         private string CadenaConnectionBD()
         {
-            var connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            var connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return connectionString;
         }
 
@@ -89,7 +89,7 @@ namespace APIDelivery.Controllers
                 if (ee is SqlException || ee is NullReferenceException || ee != null)
                 {
                     ResponseColonias.ResponseCode = ee.HResult.ToString();
-                    ResponseColonias.Message = ee.Message.ToString();
+                    ResponseColonias.Message = ee.Message;
                     ResponseColonias.Activo = 0;
                 }
                 return Json(ResponseColonias);

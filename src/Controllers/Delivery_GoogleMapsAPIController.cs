@@ -44,9 +44,9 @@ namespace APIDelivery.Controllers
             {
 
 
-                response.ResponseCode = Convert.ToString("OK");
-                response.Message = Convert.ToString("APIGoogleMaps");
-                response.Activo = Convert.ToInt32("1");
+                response.ResponseCode = "OK";
+                response.Message = "APIGoogleMaps";
+                response.Activo = 1;
 
                 using (WebClient wc = new WebClient())
                 {
@@ -64,13 +64,12 @@ namespace APIDelivery.Controllers
             }
             catch (Exception e)
             {
-                ResponseMenu r = response;
-                r.ResponseCode = Convert.ToString(e.HResult);
-                r.Message = Convert.ToString(e.Message);
-                r.Activo = Convert.ToInt32(0);
-                r.data = new Newtonsoft.Json.Linq.JArray(); ;
+                response.ResponseCode = Convert.ToString(e.HResult);
+                response.Message = e.Message;
+                response.Activo = 0;
+                response.data = new Newtonsoft.Json.Linq.JArray();
 
-                return Json(r);
+                return Json(response);
 
 
             }

@@ -36,9 +36,9 @@ namespace APIDelivery.Controllers
             try
             {
 
-                response.ResponseCode = Convert.ToString("OK");
-                response.Message = Convert.ToString("Img-Status");
-                response.Activo = Convert.ToInt32("1");
+                response.ResponseCode = "OK";
+                response.Message = "Img-Status";
+                response.Activo = 1;
 
                 switch (request.num_status)
                 {
@@ -112,13 +112,12 @@ namespace APIDelivery.Controllers
             }
             catch (Exception e)
             {
-                ResponseMenu r = response;
-                r.ResponseCode = Convert.ToString(e.HResult);
-                r.Message = Convert.ToString(e.Message);
-                r.Activo = Convert.ToInt32(0);
-                r.data = new Newtonsoft.Json.Linq.JArray(); ;
+                response.ResponseCode = Convert.ToString(e.HResult);
+                response.Message = e.Message;
+                response.Activo = 0;
+                response.data = new Newtonsoft.Json.Linq.JArray();
 
-                return Json(r);
+                return Json(response);
 
 
             }

@@ -14,7 +14,7 @@ namespace APIDelivery.Controllers
     {
         private string CadenaConnectionBD()
         {
-            var connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            var connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return connectionString;
         }
 
@@ -39,7 +39,7 @@ namespace APIDelivery.Controllers
                 }
             }
 
-            return token + "";
+            return token.ToString();
         }
 
         private static int siguienteIndice(RandomNumberGenerator random, int maximo)
@@ -98,7 +98,7 @@ namespace APIDelivery.Controllers
                 if (ee is SqlException || ee is NullReferenceException || ee is Exception)
                 {
                     NewRegistro.ResponseCode = ee.HResult.ToString();
-                    NewRegistro.Message = ee.Message.ToString();
+                    NewRegistro.Message = ee.Message;
                     NewRegistro.Activo = 0;
                 }
                 return Json(NewRegistro);

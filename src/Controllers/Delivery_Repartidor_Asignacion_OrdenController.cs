@@ -31,7 +31,7 @@ namespace APIDelivery.Controllers
         /// obtencion de cadena de conexion 
         private string CadenaConnectionBD()
         {
-            var connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            var connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return connectionString;
         }
 
@@ -68,7 +68,7 @@ namespace APIDelivery.Controllers
             catch (Exception s)
             {
                 response.ResponseCode = s.HResult.ToString();
-                response.Message = s.Message.ToString();
+                response.Message = s.Message;
                 response.Activo = 0;
                 return Json(response);
             }

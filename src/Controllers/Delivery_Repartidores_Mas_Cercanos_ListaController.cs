@@ -36,7 +36,7 @@ namespace APIDelivery.Controllers
         //method Cadena de Conexion
         private string CadenaConnectionBD()
         {
-            string cn = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            string cn = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return cn;
         }
 
@@ -105,13 +105,12 @@ namespace APIDelivery.Controllers
             }
             catch (Exception e)
             {
-                ResponseMenu r = response;
-                r.ResponseCode = Convert.ToString(e.HResult);
-                r.Message = Convert.ToString(e.Message);
-                r.Activo = Convert.ToInt32(0);
+                response.ResponseCode = Convert.ToString(e.HResult);
+                response.Message = e.Message;
+                response.Activo = 0;
 
 
-                return Json(r);
+                return Json(response);
 
 
             }

@@ -12,7 +12,7 @@ namespace APIDelivery.Controllers
     {
         private string CadenaConnectionBD()
         {
-            var connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString.ToString();
+            var connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Connection"].ConnectionString;
             return connectionString;
         }
 
@@ -48,7 +48,7 @@ namespace APIDelivery.Controllers
                 if (ee is SqlException || ee is NullReferenceException || ee is Exception)
                 {
                     response.ResponseCode = ee.HResult.ToString();
-                    response.Message = ee.Message.ToString();
+                    response.Message = ee.Message;
                     response.Activo = 0;
                 }
                 return Json(response);
