@@ -41,9 +41,7 @@ namespace APIDelivery.Controllers
         {using (SqlCommand cmd = new SqlCommand())
             {
                 SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
-                ArrayList ListaNombreControlesAlta = new ArrayList();
                 Response Respuesta = new Response();
-                ResponseProcedure ValidacionProcedimientoAlmacenado = new ResponseProcedure();
                 try
                 {
                     cnn.Open();

@@ -32,7 +32,6 @@ namespace APIDelivery.Controllers
         public System.Web.Http.Results.JsonResult<Response> WS_Menu([FromBody] Request05 request)
         {
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
-            ResponseProcedure Validaestatus = new ResponseProcedure();
 
             SqlCommand cmd = new SqlCommand();
 

@@ -33,7 +33,6 @@ namespace APIDelivery.Controllers
         public System.Web.Http.Results.JsonResult<Response> putClient([FromBody] Request061 request)
         {
                 SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
-                ArrayList ListaNombreControlesAlta = new ArrayList();
                 SqlCommand cmd = new SqlCommand();
                 Response Respuesta = new Response();
                 //Se realiza la consulta para saber si se actualizó los datos en caso de que fuera exitoso.

@@ -34,7 +34,6 @@ namespace APIDelivery.Controllers
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
             JsonArray arreglo = new JsonArray();
             SqlCommand cmd = new SqlCommand();
-            ResponseProcedure Validaestatus = new ResponseProcedure();
             Response Respuesta = new Response();
 
             try

@@ -90,7 +90,6 @@ namespace APIDelivery.Controllers
 
 
             SqlConnection connection = new SqlConnection(CadenaConnectionBD());
-            JsonArray json = new JsonArray();
 
 
 
@@ -100,8 +99,6 @@ namespace APIDelivery.Controllers
             //declaramos  el objeto de respose
             ResponseSOrden response = new ResponseSOrden();
 
-            //declaramos un objeto de tipo Sorden
-            SOrden orden = new SOrden();
 
             try
             {

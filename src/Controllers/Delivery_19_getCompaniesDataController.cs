@@ -39,8 +39,6 @@ namespace APIDelivery.Controllers
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
             SqlCommand command = new SqlCommand();
             ResponseMenu responseOption = new ResponseMenu();
-            JavaScriptSerializer javaScriptSerializer = new JavaScriptSerializer();
-            JsonArray dataJsondet = new JsonArray();
             string consulta = "";
             string menujson = "";
             try

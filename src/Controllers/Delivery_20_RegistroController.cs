@@ -41,9 +41,7 @@ namespace APIDelivery.Controllers
         public JsonResult<Response> Registro([FromBody] Request20 request)
         {
             SqlConnection cnDB = new SqlConnection(CadenaConnectionBD());
-            ResponseProcedure responseprocedure = new ResponseProcedure();
             SqlCommand cmd = new SqlCommand();
-            ArrayList matricula = new ArrayList();
 
             Response respuesta = new Response();
 

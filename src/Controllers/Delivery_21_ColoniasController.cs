@@ -28,7 +28,6 @@ namespace APIDelivery.Controllers
         public System.Web.Http.Results.JsonResult<ResponseMenu> Get_Colonias([FromBody] Request21 request)
         {
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
-            JsonArray dataJsondet = new JsonArray();
             JArray colonias = new JArray();
             SqlCommand command = new SqlCommand();
             ResponseMenu responseOption = new ResponseMenu();

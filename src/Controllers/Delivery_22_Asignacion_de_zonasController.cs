@@ -39,7 +39,6 @@ namespace APIDelivery.Controllers
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
             SqlCommand cmd = new SqlCommand();
             ResponseMenu Respuesta = new ResponseMenu();
-            string AuxDeleteMenu = "";
             string coordenadas = "";
             int bandera = 0;
             try

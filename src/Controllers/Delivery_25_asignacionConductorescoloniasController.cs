@@ -44,7 +44,6 @@ namespace APIDelivery.Controllers
             
 
             SqlConnection cnDB = new SqlConnection(CadenaConnectionBD());
-            ResponseProcedure responseprocedure = new ResponseProcedure();
             SqlCommand cmd = new SqlCommand();
             JsonArray Json_result = new JsonArray();
 

@@ -36,7 +36,6 @@ namespace APIDelivery.Controllers
             JsonArray arreglo = new JsonArray();
             SqlCommand cmd = new SqlCommand();
             Response Respuesta = new Response();
-            Login Use = new Login();
             try
             {
                 cnn.Open();

@@ -31,7 +31,6 @@ namespace APIDelivery.Controllers
         {
             SqlConnection cnDB = new SqlConnection(CadenaConnectionBD());
 
-            JsonArray Json_result = new JsonArray();
 
             SqlCommand cmd = new SqlCommand();
             ResponseMenu response = new ResponseMenu();

@@ -51,7 +51,6 @@ namespace APIDelivery.Controllers
         {
             SqlConnection cnDB = new SqlConnection(CadenaConnectionBD());
 
-            JsonArray Json_result = new JsonArray();
 
             SqlCommand cmd = new SqlCommand();
             ResponseMenu response = new ResponseMenu();

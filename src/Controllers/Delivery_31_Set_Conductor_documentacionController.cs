@@ -40,7 +40,6 @@ namespace APIDelivery.Controllers
         public System.Web.Http.Results.JsonResult<ResponseMenu> Set_Conductor_documentacion([FromBody] Requestdocumentation request)
         {            
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
-            JsonArray dataJsondet = new JsonArray();
             SqlCommand command = new SqlCommand();           
             ResponseMenu responseOption = new ResponseMenu();
             try

@@ -28,10 +28,8 @@ namespace APIDelivery.Controllers
         public System.Web.Http.Results.JsonResult<Response> Eliminar_Zona([FromBody] Request33 request)
         {            
             SqlConnection cnn = new SqlConnection(CadenaConnectionBD());
-            JsonArray dataJsondet = new JsonArray();
             SqlCommand command = new SqlCommand();           
             Response response = new Response();
-            Login login = new Login();
             try
             {
                 cnn.Open();

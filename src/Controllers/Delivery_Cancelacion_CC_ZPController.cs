@@ -21,7 +21,6 @@ namespace APIDelivery.Controllers
         public System.Web.Http.Results.JsonResult<APIDelivery.Models.Response> WS_Cancelacion_CC_ZP([FromBody] RequestCCZP request)
         {
             var connection = new SqlConnection(CadenaConnectionBD());
-            JArray jsonArray = new JArray();
             SqlCommand Command = new SqlCommand();
             APIDelivery.Models.Response response = new APIDelivery.Models.Response();
             try

@@ -34,7 +34,6 @@ namespace APIDelivery.Controllers
 
 
             SqlConnection connection = new SqlConnection(CadenaConnectionBD());
-            JsonArray json = new JsonArray();
 
 
 

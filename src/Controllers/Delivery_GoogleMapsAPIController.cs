@@ -36,8 +36,6 @@ namespace APIDelivery.Controllers
             //API DE GOOGLE MAPS
             string url_web = System.Configuration.ConfigurationManager.AppSettings["GoogleMapsDirectionsUrl"] + "?origin=" + request.lat_1 + "," + request.long_1 + "&destination=" + request.lat_2 + "," + request.long_2 + "&key=" + request.key;
 
-            //EJEMPLO DE URL
-            string url_example = "https://maps.googleapis.com/maps/api/directions/json?origin=25.53939494956802,%20-103.44801007574254&destination=25.57388710070304,%20-103.37815072392358&key=YOUR_API_KEY";
 
 
             try

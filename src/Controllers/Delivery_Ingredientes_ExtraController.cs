@@ -52,10 +52,6 @@ namespace APIDelivery.Controllers
             SqlCommand command = new SqlCommand();
             //declaramos  el objeto de respose
             ResponseMenu response = new ResponseMenu();
-            //Para el manejo de Json
-            JavaScriptSerializer jsonJavaScriptSerializer = new JavaScriptSerializer();
-            //Array para enviar los valores obtenidos a la aplicación
-            JsonArray json = new JsonArray();
 
 
             //AGREGAMOS LAS VARIABLES

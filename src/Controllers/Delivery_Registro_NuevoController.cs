@@ -58,7 +58,6 @@ namespace APIDelivery.Controllers
         public System.Web.Http.Results.JsonResult<APIDelivery.Models.ResponseNewRegistro> WS_Registro_Nuevo([FromBody] RequestRN request)
         {
             var connection = new SqlConnection(CadenaConnectionBD());
-            JArray jsonArray = new JArray();
             SqlCommand Command = new SqlCommand();
             APIDelivery.Models.ResponseNewRegistro NewRegistro = new APIDelivery.Models.ResponseNewRegistro();
             String token = generadorToken();

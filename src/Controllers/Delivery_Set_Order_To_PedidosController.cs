@@ -22,7 +22,6 @@ namespace APIDelivery.Controllers
         public System.Web.Http.Results.JsonResult<APIDelivery.Models.Response> WS_Set_OTP([FromBody] RequestSPTP request)
         {
             var connection = new SqlConnection(CadenaConnectionBD());
-            JArray jsonArray = new JArray();
             SqlCommand Command = new SqlCommand();
             APIDelivery.Models.Response response = new APIDelivery.Models.Response();
             try
