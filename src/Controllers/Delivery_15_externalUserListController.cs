@@ -88,8 +88,8 @@ namespace APIDelivery.Controllers
                     ExternalUserList item = new ExternalUserList();
 
                     item.name = Convert.ToString(sqldr["Name"]);
-                    // A NULL idrepartidor makes Convert.ToInt32 throw, and that exception is not
-                    // handled as an error status.
+                    // A NULL idrepartidor makes Convert.ToInt32 throw, and the catch turns that
+                    // into an error status.
                     item.id_repa = Convert.ToInt32(sqldr["idrepartidor"]);
                     // Latitude and longitude stay strings exactly as the database holds them; a
                     // NULL becomes an empty string.

@@ -40,7 +40,7 @@ namespace APIDelivery.Controllers
             //Declaramos el SqlCommand
             SqlCommand command = new SqlCommand();
 
-            //declaramos  el objeto de respose y response response
+            //declaramos  el objeto de respose
             Response response = new Response();
 
             try
